@@ -103,7 +103,7 @@ public static class ComboBoxScrollBehavior
 
         // The forwarded event keeps the same pointer, timestamp, modifiers and delta, with its
         // position recomputed relative to the presenter's root visual.
-        var root = scp.GetPresentationSource()?.RootVisual;
+        var root = scp.GetVisualRoot() as Visual;
         if (root == null)
             return;
 

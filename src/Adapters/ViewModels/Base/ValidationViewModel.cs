@@ -2,7 +2,6 @@ using System.Collections;
 using System.ComponentModel;
 
 using ConfigurationEditor.Application.Services;
-using ConfigurationEditor.Application.Helpers;
 using ConfigurationEditor.Infrastructure.Properties;
 using EditorModule.MessageSystem;
 using Avalonia;

@@ -65,7 +65,7 @@ namespace ConfigurationEditor.Infrastructure.Details.Views.Icons
             IconColor = ConnectionState switch
             {
                 DeviceConnectionState.Connected => ConnectedBrush,
-                DeviceConnectionState.ConnectionInProgress => ConnectionInProgressBrush,
+                DeviceConnectionState.SearchingForDevice => ConnectionInProgressBrush,
                 DeviceConnectionState.Error => ErrorBrush,
                 DeviceConnectionState.Rebooting => RebootingBrush,
                 _ => DefaultBrush,

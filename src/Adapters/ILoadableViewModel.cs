@@ -1,0 +1,9 @@
+namespace ConfigurationEditor.Infrastructure.Adapters;
+
+/// <summary>
+/// Модель представления, заполняемая из модели.
+/// </summary>
+public interface ILoadableViewModel<in T>
+{
+    void Load(T model);
+}

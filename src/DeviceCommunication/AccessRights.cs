@@ -1,0 +1,14 @@
+namespace ConfigurationEditor.DeviceCommunication;
+
+/// <summary>
+/// Права доступа к параметру или каталогу параметров.
+/// </summary>
+public enum AccessRights
+{
+    NoAccess,
+    Read,
+    Write,
+    ReadWrite,
+    Hidden,
+    Unavailable
+}
