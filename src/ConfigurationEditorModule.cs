@@ -1,9 +1,17 @@
 using AgentModel.Contract;
 using Avalonia.Controls.Templates;
+using ConfigurationEditor.Application.Controllers;
+using ConfigurationEditor.Application.Messages;
 using ConfigurationEditor.Application.Services;
+using ConfigurationEditor.Application.Services.DeviceOfflineInfo;
 using ConfigurationEditor.Infrastructure.Adapters;
+using ConfigurationEditor.Infrastructure.Adapters.DocumentFactories;
+using ConfigurationEditor.Infrastructure.Adapters.Presenters;
+using ConfigurationEditor.Infrastructure.Adapters.ViewModelFactories;
+using ConfigurationEditor.Infrastructure.Details.Views;
 using ConfigurationEditor.Infrastructure.Services;
 using EditorModule.MessageSystem;
+using MessageBus;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace ConfigurationEditor.Infrastructure;
@@ -16,26 +24,52 @@ public sealed class ConfigurationEditorModule : IViewModelFactory, IDisposable
 {
     private readonly ServiceProvider _services;
 
-    public ConfigurationEditorModule(IErrorChannel errorChannel, IAgent<Exception> errorAgent, IAgent<LogMessage> logAgent)
+    /// <param name="errorChannel">Канал ошибок редактора для моделей представления.</param>
+    /// <param name="errorAgent">Агент ошибок редактора для шины и агентов.</param>
+    /// <param name="logAgent">Журнал редактора.</param>
+    /// <param name="messageBus">Шина, по которой модуль сообщает редактору о своих событиях.</param>
+    public ConfigurationEditorModule(IErrorChannel errorChannel, IAgent<Exception> errorAgent, IAgent<LogMessage> logAgent,
+        IAgent<object> messageBus)
     {
         var services = new ServiceCollection();
         services.AddSingleton(errorChannel);
         services.AddSingleton(errorAgent);
         services.AddSingleton(logAgent);
+        services.AddSingleton(messageBus);
         services.AddSingleton<IViewModelFactory>(this);
         services.AddSingleton<INotificationService, NotificationService>();
+        services.AddSingleton<IDeviceOfflineInfoService>(
+            new DeviceOfflineInfoService(Path.Combine(AppContext.BaseDirectory, "Devices")));
+        services.AddSingleton<DeviceController>();
+        services.AddSingleton<IDomainController>(sp => sp.GetRequiredService<DeviceController>());
+        services.AddSingleton<PresenterManager>();
+        services.AddSingleton<IReplyAgent<IPresenterManagerMessage>>(sp => sp.GetRequiredService<PresenterManager>());
+        services.AddSingleton<DeviceOfflineViewModelFactory>();
+        services.AddSingleton<IDocumentFactoryV2, DeviceOfflineDocumentFactory>();
+        services.AddSingleton<MessageAdapter>();
         _services = services.BuildServiceProvider();
+
+        DocumentFactories = _services.GetServices<IDocumentFactoryV2>().ToList();
+        MessageEndPoint = _services.GetRequiredService<MessageAdapter>();
     }
 
     /// <summary>
     /// Фабрики документов модуля; редактор находит нужную по её DocumentUrn.
     /// </summary>
-    public IReadOnlyList<IDocumentFactoryV2> DocumentFactories { get; } = [];
+    public IReadOnlyList<IDocumentFactoryV2> DocumentFactories { get; }
+
+    /// <summary>
+    /// Обработчик команд, которые редактор шлёт модулю по шине.
+    /// </summary>
+    public MessageEndPoint MessageEndPoint { get; }
 
     /// <summary>
     /// Шаблоны: какое представление показывать для документа модуля.
     /// </summary>
-    public IReadOnlyList<IDataTemplate> ViewTemplates { get; } = [];
+    public IReadOnlyList<IDataTemplate> ViewTemplates { get; } =
+    [
+        new FuncDataTemplate<DeviceOfflinePresenter>((_, _) => new DeviceOfflineView())
+    ];
 
     public T Create<T>() where T : class => ActivatorUtilities.CreateInstance<T>(_services);
 

@@ -94,7 +94,7 @@ public class CatalogueNode : ParameterNode
         {
             // Unavailable catalogues and parameters never get a node, so filtering and clearing
             // never see them.
-            foreach (var child in _catalogue.Children.Where(g => g.AccessRights != ParameterAccessRight.Unavailable))
+            foreach (var child in _catalogue.Children.Where(g => g.AccessRights != AccessRights.Unavailable))
             {
                 var subNode = new CatalogueNode(child);
                 subNode.Parent = this;
@@ -104,7 +104,7 @@ public class CatalogueNode : ParameterNode
 
         if (_catalogue.Parameters != null)
         {
-            foreach (var param in _catalogue.Parameters.Where(p => p.AccessRights != ParameterAccessRight.Unavailable))
+            foreach (var param in _catalogue.Parameters.Where(p => p.AccessRights != AccessRights.Unavailable))
             {
                 var paramNode = CreateParameterNode(param);
                 paramNode.Parent = this;

@@ -1,0 +1,8 @@
+namespace ConfigurationEditor.Application.Messages;
+
+/// <summary>
+/// Сообщение для менеджера презентеров.
+/// </summary>
+public interface IPresenterManagerMessage
+{
+}

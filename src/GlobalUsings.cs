@@ -1,0 +1,1 @@
+global using ConfigurationEditor.Infrastructure.Adapters.ViewModels.Base;
