@@ -1,0 +1,49 @@
+using AgentModel.Contract;
+using Avalonia.Threading;
+using ConfigurationEditor.Infrastructure;
+using EditorModule.MessageSystem;
+
+namespace ConfigurationEditor.Tests;
+
+/// <summary>Records what the module sends to one of the host's agents.</summary>
+public class Recorder<T> : IAgent<T>
+{
+    public List<T> Items { get; } = [];
+
+    public Task Send(T message)
+    {
+        lock (Items) Items.Add(message);
+        return Task.CompletedTask;
+    }
+}
+
+public class ErrorRecorder : Recorder<Exception>, IErrorChannel;
+
+/// <summary>The module started as the editor starts it, with recording host agents.</summary>
+public sealed class Host : IDisposable
+{
+    public ErrorRecorder Errors { get; } = new();
+
+    public Recorder<object> Bus { get; } = new();
+
+    public Host() => Module = new ConfigurationEditorModule(Errors, Errors, new Recorder<LogMessage>(), Bus);
+
+    public ConfigurationEditorModule Module { get; }
+
+    public static string CatalogueFile(string category, string device, string version)
+        => Path.Combine(AppContext.BaseDirectory, "Devices", category, device, version, "parameters.prg");
+
+    /// <summary>Runs the UI thread's jobs until the condition holds.</summary>
+    public static async Task Until(Func<bool> condition)
+    {
+        for (var i = 0; i < 250 && !condition(); i++)
+        {
+            Dispatcher.UIThread.RunJobs();
+            await Task.Delay(20);
+        }
+
+        Assert.True(condition());
+    }
+
+    public void Dispose() => Module.Dispose();
+}
