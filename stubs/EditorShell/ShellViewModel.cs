@@ -20,7 +20,7 @@ namespace EditorShell;
 /// <summary>A device component of the project.</summary>
 public record ProjectDevice(Guid Id, string Name, string FactoryName)
 {
-    public override string ToString() => $"{Name} ({FactoryName})";
+    public override string ToString() => Name;
 }
 
 public partial class ShellViewModel : ObservableObject, IErrorChannel, IAgent<Exception>, IAgent<LogMessage>, IDisposable
