@@ -23,16 +23,10 @@ namespace AgentModel
     /// <summary>Base of an agent; a message no subclass handles is logged.</summary>
     public abstract class BaseReplyAgent<T> : IReplyAgent<T>
     {
-        protected BaseReplyAgent(IAgent<Exception> errorHandler, IAgent<LogMessage> logAgent)
-        {
-            ErrorHandler = errorHandler;
-            LogAgent = logAgent;
-        }
+        private readonly IAgent<LogMessage> _logAgent;
 
-        protected IAgent<Exception> ErrorHandler { get; }
+        protected BaseReplyAgent(IAgent<Exception> errorHandler, IAgent<LogMessage> logAgent) => _logAgent = logAgent;
 
-        protected IAgent<LogMessage> LogAgent { get; }
-
-        public virtual Task Send(T message) => LogAgent.Send(new LogMessage($"{GetType().Name}: {message}"));
+        public virtual Task Send(T message) => _logAgent.Send(new LogMessage($"{GetType().Name}: {message}"));
     }
 }
