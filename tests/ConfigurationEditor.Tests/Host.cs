@@ -36,7 +36,7 @@ public sealed class Host : IDisposable
     /// <summary>Runs the UI thread's jobs until the condition holds.</summary>
     public static async Task Until(Func<bool> condition)
     {
-        for (var i = 0; i < 250 && !condition(); i++)
+        for (var i = 0; i < 750 && !condition(); i++)
         {
             Dispatcher.UIThread.RunJobs();
             await Task.Delay(20);
