@@ -4,6 +4,8 @@ using ConfigurationEditor.Application.Controllers;
 using ConfigurationEditor.Application.Messages;
 using ConfigurationEditor.Application.Services;
 using ConfigurationEditor.Application.Services.DeviceOfflineInfo;
+using ConfigurationEditor.DeviceCommunication;
+using ConfigurationEditor.DeviceCommunication.DhcpServer;
 using ConfigurationEditor.Infrastructure.Adapters;
 using ConfigurationEditor.Infrastructure.Adapters.DocumentFactories;
 using ConfigurationEditor.Infrastructure.Adapters.Presenters;
@@ -28,16 +30,24 @@ public sealed class ConfigurationEditorModule : IViewModelFactory, IDisposable
     /// <param name="errorAgent">Агент ошибок редактора для шины и агентов.</param>
     /// <param name="logAgent">Журнал редактора.</param>
     /// <param name="messageBus">Шина, по которой модуль сообщает редактору о своих событиях.</param>
+    /// <param name="deviceGateway">Доступ к физическим устройствам.</param>
+    /// <param name="dhcpServer">DHCP-сервер, назначающий устройствам IP-адреса.</param>
     public ConfigurationEditorModule(IErrorChannel errorChannel, IAgent<Exception> errorAgent, IAgent<LogMessage> logAgent,
-        IAgent<object> messageBus)
+        IAgent<object> messageBus, IDeviceGateway deviceGateway, IDhcpServer dhcpServer)
     {
         var services = new ServiceCollection();
         services.AddSingleton(errorChannel);
         services.AddSingleton(errorAgent);
         services.AddSingleton(logAgent);
         services.AddSingleton(messageBus);
+        services.AddSingleton(deviceGateway);
+        services.AddSingleton(dhcpServer);
         services.AddSingleton<IViewModelFactory>(this);
         services.AddSingleton<INotificationService, NotificationService>();
+        services.AddSingleton<IValidationService, ValidationService>();
+        services.AddSingleton<DeviceSearchService>();
+        services.AddSingleton<IFindDevicesService>(sp => sp.GetRequiredService<DeviceSearchService>());
+        services.AddSingleton<IGetDeviceConfigService>(sp => sp.GetRequiredService<DeviceSearchService>());
         services.AddSingleton<IDeviceOfflineInfoService>(
             new DeviceOfflineInfoService(Path.Combine(AppContext.BaseDirectory, "Devices")));
         services.AddSingleton<DeviceController>();
@@ -45,6 +55,7 @@ public sealed class ConfigurationEditorModule : IViewModelFactory, IDisposable
         services.AddSingleton<PresenterManager>();
         services.AddSingleton<IReplyAgent<IPresenterManagerMessage>>(sp => sp.GetRequiredService<PresenterManager>());
         services.AddSingleton<DeviceOfflineViewModelFactory>();
+        services.AddSingleton<IDocumentFactoryV2, OnlineDeviceAddingDocumentFactory>();
         services.AddSingleton<IDocumentFactoryV2, DeviceOfflineDocumentFactory>();
         services.AddSingleton<MessageAdapter>();
         _services = services.BuildServiceProvider();
@@ -68,6 +79,7 @@ public sealed class ConfigurationEditorModule : IViewModelFactory, IDisposable
     /// </summary>
     public IReadOnlyList<IDataTemplate> ViewTemplates { get; } =
     [
+        new FuncDataTemplate<MainPresenter>((_, _) => new MainView()),
         new FuncDataTemplate<DeviceOfflinePresenter>((_, _) => new DeviceOfflineView())
     ];
 

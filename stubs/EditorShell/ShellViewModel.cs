@@ -11,6 +11,7 @@ using ConfigurationEditor.Messages.CommandResults;
 using ConfigurationEditor.Messages.Commands;
 using ConfigurationEditor.Messages.Messages;
 using ConfigurationEditor.Messages.Queries;
+using DeviceSimulator;
 using EditorModule.MessageSystem;
 using MessageBus;
 using UniformResourceName;
@@ -38,7 +39,8 @@ public partial class ShellViewModel : ObservableObject, IErrorChannel, IAgent<Ex
 
     public ShellViewModel()
     {
-        Module = new ConfigurationEditorModule(this, this, this, new BusAgent(this));
+        var devices = new SimulatedDevices(Path.Combine(AppContext.BaseDirectory, "simulated-devices.json"));
+        Module = new ConfigurationEditorModule(this, this, this, new BusAgent(this), devices, new SimulatedDhcpServer(devices));
     }
 
     public ConfigurationEditorModule Module { get; }

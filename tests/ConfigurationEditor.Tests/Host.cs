@@ -1,6 +1,7 @@
 using AgentModel.Contract;
 using Avalonia.Threading;
 using ConfigurationEditor.Infrastructure;
+using DeviceSimulator;
 using EditorModule.MessageSystem;
 
 namespace ConfigurationEditor.Tests;
@@ -26,7 +27,16 @@ public sealed class Host : IDisposable
 
     public Recorder<object> Bus { get; } = new();
 
-    public Host() => Module = new ConfigurationEditorModule(Errors, Errors, new Recorder<LogMessage>(), Bus);
+    public Host()
+    {
+        Devices = new SimulatedDevices(Path.Combine(AppContext.BaseDirectory, "simulated-devices.json"));
+        Dhcp = new SimulatedDhcpServer(Devices);
+        Module = new ConfigurationEditorModule(Errors, Errors, new Recorder<LogMessage>(), Bus, Devices, Dhcp);
+    }
+
+    public SimulatedDevices Devices { get; }
+
+    public SimulatedDhcpServer Dhcp { get; }
 
     public ConfigurationEditorModule Module { get; }
 

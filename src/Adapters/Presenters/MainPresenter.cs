@@ -29,6 +29,7 @@ internal sealed class MainPresenter : TabDocument
         ArgumentNullException.ThrowIfNull(viewModelFactory);
 
         ViewModel = viewModelFactory.Create<MainViewModel>();
+        Context = ViewModel;
         Title = Resources.DeviceAddingTitle;
     }
 

@@ -35,7 +35,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 
 using EditorModule.MessageSystem;
-using ConfigurationEditor.Application.Helpers;
 using ConfigurationEditor.Infrastructure.Services;
 
 

@@ -14,15 +14,12 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 
 using ConfigurationEditor.Application.Controllers;
-using ConfigurationEditor.Application.Helpers;
 using ConfigurationEditor.Application.Services;
 using ConfigurationEditor.Application.Services.DeviceFinding;
 using ConfigurationEditor.DeviceCommunication;
 using ConfigurationEditor.Infrastructure.Details.Helpers;
-using ConfigurationEditor.Infrastructure.Interfaces.Adapter.ViewModel;
 using ConfigurationEditor.Infrastructure.Properties;
 using ConfigurationEditor.Infrastructure.Services;
-using ConfigurationEditor.Infrastructure.ViewModels;
 
 using EditorModule.MessageSystem;
 using System;

@@ -50,6 +50,33 @@ public class DeviceController : IDomainController
         return device;
     }
 
+    /// <summary>
+    /// Добавляет найденные в сети устройства, кроме тех, чей заводской номер уже есть в проекте.
+    /// Параметры берутся из конфигурации устройства, иначе из файла параметров каталога; без них
+    /// устройство добавляется с неполными данными, и конфигурацию загрузит его вкладка.
+    /// </summary>
+    public Task<AddDevicesResult> AddOnlineDevices(IEnumerable<DeviceInfo?> devices)
+    {
+        var alreadyExisted = new List<DeviceInfo>();
+        foreach (var info in devices.OfType<DeviceInfo>())
+        {
+            if (FindDevice(info.FactoryNumber) is not null)
+            {
+                alreadyExisted.Add(info);
+                continue;
+            }
+
+            var template = GetDeviceTemplate(info);
+            var parameters = info.Parameters ?? (template is null ? null : _offlineInfoService.ReadDeviceParameters(template.PrgFilePath));
+            var device = Register(Guid.NewGuid(), info.Name, parameters);
+            device.FillWithDeviceInfo(info);
+            _saved[device.ComponentUId] = (DeviceAggregate)device.GetSnapshot();
+            _messageBus.Send(new DeviceComponentAddedMessage(device.ComponentUId, device.InstanceName, device.GetFactoryName()));
+        }
+
+        return Task.FromResult(new AddDevicesResult(alreadyExisted));
+    }
+
     public AddNewDeviceResult AddNewDevice(AddNewDeviceCommand command)
     {
         var device = Register(command.CorrelationId, command.DeviceName, null);

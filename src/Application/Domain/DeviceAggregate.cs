@@ -57,6 +57,7 @@ public class DeviceAggregate : IAggregate, IDisposable
         Algorithm = info.Algorithm;
         ConnectionType = info.ConnectionType;
         IpAddress = info.IpAddress;
+        SerialPort = info.ConnectionType == ConnectionType.Usb ? info.Id : SerialPort;
         Parameters = info.Parameters ?? Parameters;
     }
 

@@ -1,6 +1,6 @@
 /*
  * Code-behind for the main screen, whose markup shows whichever step view model
- * Navigation.CurrentViewModel holds through a matching data template.
+ * the presenter's Context (its MainViewModel) holds as ActiveLeftViewModel, through a matching data template.
  */
 using System.Text;
 using Avalonia.Controls;
