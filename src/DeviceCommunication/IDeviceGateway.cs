@@ -17,7 +17,28 @@ public interface IDeviceGateway
     Task<DeviceInfo?> IdentifyTcpDeviceAsync(string ipAddress, CancellationToken ct);
 
     /// <summary>
-    /// Конфигурация устройства, или null, если по адресу никто не ответил.
+    /// Конфигурация устройства с текущими значениями параметров (DeviceValue), или null, если по
+    /// адресу никто не ответил.
     /// </summary>
     Task<DeviceParameters?> ReadConfigurationAsync(ConnectionType connectionType, string address, CancellationToken ct);
+
+    /// <summary>
+    /// Записывает подготовленные значения параметров (PreparedValue) в устройство.
+    /// </summary>
+    Task<bool> WriteValuesAsync(ConnectionType connectionType, string address, IReadOnlyList<Parameter> parameters, CancellationToken ct);
+
+    /// <summary>
+    /// Перезагружает устройство; пока оно загружается, оно не отвечает.
+    /// </summary>
+    Task<bool> RebootAsync(ConnectionType connectionType, string address, CancellationToken ct);
+
+    /// <summary>
+    /// Отвечает ли устройство по адресу.
+    /// </summary>
+    Task<bool> PingAsync(ConnectionType connectionType, string address, CancellationToken ct);
+
+    /// <summary>
+    /// Текущие измерения устройства: его параметры только для чтения, или null без ответа.
+    /// </summary>
+    Task<DeviceParameters?> ReadMeasurementsAsync(ConnectionType connectionType, string address, CancellationToken ct);
 }

@@ -181,6 +181,10 @@ public partial class ShellViewModel : ObservableObject, IErrorChannel, IAgent<Ex
             {
                 Dispatcher.UIThread.Post(() => shell.Devices.Add(new ProjectDevice(added.ComponentUId, added.DeviceName, added.FactoryName)));
             }
+            else if (message is PreparedValuesChangedMessage prepared)
+            {
+                Dispatcher.UIThread.Post(() => shell.AddLog($"Подготовленные значения {prepared.ComponentUId}: {prepared.State}"));
+            }
 
             return Task.CompletedTask;
         }

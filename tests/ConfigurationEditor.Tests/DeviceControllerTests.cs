@@ -4,6 +4,7 @@ using ConfigurationEditor.Application.Domain;
 using ConfigurationEditor.Application.Services.DeviceOfflineInfo;
 using ConfigurationEditor.DeviceCommunication;
 using ConfigurationEditor.Messages.Commands;
+using DeviceSimulator;
 
 namespace ConfigurationEditor.Tests;
 
@@ -11,7 +12,8 @@ public class DeviceControllerTests
 {
     private static readonly DeviceOfflineInfoService Catalogue = new(Path.Combine(AppContext.BaseDirectory, "Devices"));
 
-    private readonly DeviceController _controller = new(Catalogue, new Recorder<object>());
+    private readonly DeviceController _controller = new(Catalogue, new Recorder<object>(),
+        new SimulatedDevices(Path.Combine(AppContext.BaseDirectory, "simulated-devices.json")));
 
     private DeviceAggregate OpenRegulator()
     {

@@ -1,5 +1,6 @@
 using AgentModel.Contract;
 using Avalonia.Threading;
+using ConfigurationEditor.Application.Controllers;
 using ConfigurationEditor.Infrastructure;
 using DeviceSimulator;
 using EditorModule.MessageSystem;
@@ -20,6 +21,11 @@ public class Recorder<T> : IAgent<T>
 
 public class ErrorRecorder : Recorder<Exception>, IErrorChannel;
 
+public sealed class Resolved<T>(T value)
+{
+    public T Value => value;
+}
+
 /// <summary>The module started as the editor starts it, with recording host agents.</summary>
 public sealed class Host : IDisposable
 {
@@ -39,6 +45,9 @@ public sealed class Host : IDisposable
     public SimulatedDhcpServer Dhcp { get; }
 
     public ConfigurationEditorModule Module { get; }
+
+    /// <summary>The module's own controller, as its container holds it.</summary>
+    public DeviceController Controller => Module.Create<Resolved<DeviceController>>().Value;
 
     public static string CatalogueFile(string category, string device, string version)
         => Path.Combine(AppContext.BaseDirectory, "Devices", category, device, version, "parameters.prg");

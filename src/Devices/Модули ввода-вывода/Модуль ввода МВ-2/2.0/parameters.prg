@@ -70,7 +70,7 @@
       {
        "kind": "bool",
        "name": "Фильтр 1",
-       "accessRights": "Write",
+       "accessRights": "ReadWrite",
        "modbusInfo": {
         "address": 220,
         "sizeBytes": 2
@@ -88,7 +88,7 @@
        "name": "Тип входа 2",
        "accessRights": "Write",
        "modbusInfo": {
-        "address": 220,
+        "address": 222,
         "sizeBytes": 2
        },
        "defaultValue": {
@@ -115,7 +115,7 @@
        "name": "Нижняя граница 2",
        "accessRights": "Write",
        "modbusInfo": {
-        "address": 222,
+        "address": 224,
         "sizeBytes": 4
        },
        "defaultValue": "0",
@@ -127,7 +127,7 @@
        "name": "Верхняя граница 2",
        "accessRights": "Write",
        "modbusInfo": {
-        "address": 226,
+        "address": 228,
         "sizeBytes": 4
        },
        "defaultValue": "100",
@@ -137,9 +137,9 @@
       {
        "kind": "bool",
        "name": "Фильтр 2",
-       "accessRights": "Write",
+       "accessRights": "ReadWrite",
        "modbusInfo": {
-        "address": 230,
+        "address": 232,
         "sizeBytes": 2
        },
        "defaultValue": false
@@ -165,7 +165,7 @@
     {
      "kind": "unsigned",
      "name": "Адрес Modbus",
-     "accessRights": "Write",
+     "accessRights": "ReadWrite",
      "modbusInfo": {
       "address": 28,
       "sizeBytes": 2

@@ -55,7 +55,7 @@
     {
      "kind": "fixPoint",
      "name": "Гистерезис",
-     "accessRights": "Write",
+     "accessRights": "ReadWrite",
      "modbusInfo": {
       "address": 6,
       "sizeBytes": 2
@@ -110,7 +110,7 @@
       {
        "kind": "unsigned",
        "name": "Задержка аварии",
-       "accessRights": "Write",
+       "accessRights": "ReadWrite",
        "modbusInfo": {
         "address": 14,
         "sizeBytes": 2
@@ -151,7 +151,7 @@
     {
      "kind": "unsigned",
      "name": "Порт Modbus TCP",
-     "accessRights": "Write",
+     "accessRights": "ReadWrite",
      "modbusInfo": {
       "address": 28,
       "sizeBytes": 2
