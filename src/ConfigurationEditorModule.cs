@@ -55,8 +55,11 @@ public sealed class ConfigurationEditorModule : IViewModelFactory, IDisposable
         services.AddSingleton<PresenterManager>();
         services.AddSingleton<IReplyAgent<IPresenterManagerMessage>>(sp => sp.GetRequiredService<PresenterManager>());
         services.AddSingleton<DeviceOfflineViewModelFactory>();
+        services.AddSingleton<DeviceParametersViewModelFactory>();
+        services.AddSingleton<ConnectionSetupViewModelFactory>();
         services.AddSingleton<IDocumentFactoryV2, OnlineDeviceAddingDocumentFactory>();
         services.AddSingleton<IDocumentFactoryV2, DeviceOfflineDocumentFactory>();
+        services.AddSingleton<IDocumentFactoryV2, DeviceParametersDocumentFactory>();
         services.AddSingleton<MessageAdapter>();
         _services = services.BuildServiceProvider();
 
@@ -80,7 +83,8 @@ public sealed class ConfigurationEditorModule : IViewModelFactory, IDisposable
     public IReadOnlyList<IDataTemplate> ViewTemplates { get; } =
     [
         new FuncDataTemplate<MainPresenter>((_, _) => new MainView()),
-        new FuncDataTemplate<DeviceOfflinePresenter>((_, _) => new DeviceOfflineView())
+        new FuncDataTemplate<DeviceOfflinePresenter>((_, _) => new DeviceOfflineView()),
+        new FuncDataTemplate<DeviceParametersPresenter>((_, _) => new DeviceViewSelectorView())
     ];
 
     public T Create<T>() where T : class => ActivatorUtilities.CreateInstance<T>(_services);

@@ -52,12 +52,13 @@ public sealed class Host : IDisposable
     public static string CatalogueFile(string category, string device, string version)
         => Path.Combine(AppContext.BaseDirectory, "Devices", category, device, version, "parameters.prg");
 
-    /// <summary>Runs the UI thread's jobs until the condition holds.</summary>
+    /// <summary>Waits until the condition holds, running the UI thread's jobs when called on it.</summary>
     public static async Task Until(Func<bool> condition)
     {
         for (var i = 0; i < 750 && !condition(); i++)
         {
-            Dispatcher.UIThread.RunJobs();
+            if (Dispatcher.UIThread.CheckAccess())
+                Dispatcher.UIThread.RunJobs();
             await Task.Delay(20);
         }
 

@@ -21,7 +21,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using ConfigurationEditor.Application.Controllers;
 using ConfigurationEditor.Application.Domain;
-using ConfigurationEditor.Application.Helpers;
 using ConfigurationEditor.Application.Services.DeviceFinding;
 using ConfigurationEditor.Application.Services;
 using ConfigurationEditor.DeviceCommunication;

@@ -13,7 +13,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using ConfigurationEditor.Application.Controllers;
 using ConfigurationEditor.Application.Domain;
-using ConfigurationEditor.Application.Helpers;
 using ConfigurationEditor.Application.Services;
 using ConfigurationEditor.Infrastructure.Adapters.Enums;
 using ConfigurationEditor.Infrastructure.Details.Views.Dialogs;
@@ -22,7 +21,6 @@ using ConfigurationEditor.Infrastructure.Properties;
 using ConfigurationEditor.Infrastructure.Services;
 using ConfigurationEditor.Messages;
 using EditorModule.MessageSystem;
-using EditorModule.MessageSystem.Messages;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -1505,13 +1503,13 @@ internal partial class DeviceConfigViewModel : EditorViewModelBase<DeviceAggrega
                 .Where(c => c.ApplySearchFilter(_searchText))
                 .ToList();
 
+            ExpandModelsRecursively(matchingRoots);
             foreach (var root in matchingRoots)
             {
                 _rootNodes.Add(root);
             }
 
             IsSearchResultEmpty = _rootNodes.Count == 0;
-            TreeSource.ExpandAll();
             ScrollToTopRequested?.Invoke();
         }, Avalonia.Threading.DispatcherPriority.Render);
     }

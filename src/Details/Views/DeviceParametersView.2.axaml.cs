@@ -20,11 +20,6 @@ namespace ConfigurationEditor.Infrastructure.Details.Views;
 
 public partial class DeviceParametersView : UserControl
 {
-    public DeviceParametersView()
-    {
-        InitializeComponent();
-    }
-
     private static void EndComboBoxEditOnClose(ComboBox comboBox)
     {
         EventHandler? handler = null;
@@ -160,7 +155,7 @@ public partial class DeviceParametersView : UserControl
         });
     }
 
-    private FuncDataTemplate<ParameterNode> CreateParameterDeviceValueTemplate()
+    private static FuncDataTemplate<ParameterNode> CreateParameterDeviceValueTemplate()
     {
         return new FuncDataTemplate<ParameterNode>((_, _) =>
         {
@@ -168,7 +163,7 @@ public partial class DeviceParametersView : UserControl
             valueText.Classes.Add("parameterValueStyle");
             valueText[!TextBlock.TextProperty] = new Binding("DeviceValue")
             {
-                Converter = this.FindResource("EmptyFallback") as IValueConverter
+                Converter = new EmptyStringFallbackConverter()
             };
             // The cell's data context is the ParameterNode. The online flag lives on the grid's
             // data context, so the binding walks up to the TreeDataGrid.

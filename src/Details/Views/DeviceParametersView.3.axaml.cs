@@ -20,7 +20,7 @@ namespace ConfigurationEditor.Infrastructure.Details.Views
         /// device-value cell recolours when the device connects or disconnects, without each row
         /// holding that flag.
         /// </summary>
-        private const string DeviceOnlinePath = "$parent[TreeDataGrid].DataContext.Context.IsDeviceOnline";
+        private const string DeviceOnlinePath = "DataContext.Context.IsDeviceOnline";
 
         /// <summary>
         /// Packed ARGB: the leading 0xFF byte makes the border fully opaque. One immutable brush is
@@ -28,41 +28,31 @@ namespace ConfigurationEditor.Infrastructure.Details.Views
         /// </summary>
         private static readonly IBrush CellBorderBrush = new ImmutableSolidColorBrush(0xFF3D414Bu);
 
-        private void OnButtonPointerPressed(object? sender, PointerPressedEventArgs e)
+        private static IDataTemplate CreateDateTimeDeviceValueTemplate()
         {
-            // Only rows whose DataContext is a ParameterNode issue a request; presses on any other
-            // data context are ignored.
-            if (sender is Control button && button.DataContext is ParameterNode parameterNode)
-            {
-                parameterNode.RequestParameter();
-            }
+            // Date and duration cells share one builder and differ only in the converter they pass
+            // in.
+            return new FuncDataTemplate<ParameterNode>((_, _) => CreateDeviceValueCell(DateTimeDisplayConverter.Instance));
         }
 
-        private IDataTemplate CreateDateTimeDeviceValueTemplate()
+        private static IDataTemplate CreateTimeSpanDeviceValueTemplate()
         {
-            // Date and duration cells share one builder and differ only in the converter resource
-            // key they pass in.
-            return new FuncDataTemplate<ParameterNode>((_, _) => CreateDeviceValueCell("DateTimeDisplayConverter"));
+            return new FuncDataTemplate<ParameterNode>((_, _) => CreateDeviceValueCell(TimeSpanDisplayConverter.Instance));
         }
 
-        private IDataTemplate CreateTimeSpanDeviceValueTemplate()
-        {
-            return new FuncDataTemplate<ParameterNode>((_, _) => CreateDeviceValueCell("TimeSpanDisplayConverter"));
-        }
-
-        private IDataTemplate CreateBitmaskDeviceValueTemplate()
+        private static IDataTemplate CreateBitmaskDeviceValueTemplate()
         {
             // Typed to UnsignedParameterNode because the picker binds MaxValue and SizeBytes,
             // which the cell expects on that node.
             return new FuncDataTemplate<UnsignedParameterNode>((_, _) => CreateBitmaskDeviceValueCell());
         }
 
-        private IDataTemplate CreateDefaultValueTemplate()
+        private static IDataTemplate CreateDefaultValueTemplate()
         {
             return new FuncDataTemplate<ParameterNode>((_, _) => CreateDefaultValueCell());
         }
 
-        private Border CreateCellBorder(Control child)
+        private static Border CreateCellBorder(Control child)
         {
             var border = new Border
             {
@@ -75,22 +65,23 @@ namespace ConfigurationEditor.Infrastructure.Details.Views
             return border;
         }
 
-        private Control CreateDeviceValueCell(string converterKey)
+        private static Control CreateDeviceValueCell(IValueConverter converter)
         {
             var textBlock = new TextBlock();
             textBlock.Classes.Add("parameterValueStyle");
             textBlock.Bind(TextBlock.TextProperty, new Binding("DeviceValue")
             {
-                Converter = this.FindResource(converterKey) as IValueConverter
+                Converter = converter
             });
             textBlock.Bind(TextBlock.ForegroundProperty, new Binding(DeviceOnlinePath)
             {
+                RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(TreeDataGrid) },
                 Converter = OnlineParameterColorConverter.Instance
             });
             return CreateCellBorder(textBlock);
         }
 
-        private Control CreateBitmaskDeviceValueCell()
+        private static Control CreateBitmaskDeviceValueCell()
         {
             var picker = new BitmaskPickerControl();
             picker.Bind(BitmaskPickerControl.PreparedValueProperty, new Binding("DeviceValue"));
@@ -103,19 +94,20 @@ namespace ConfigurationEditor.Infrastructure.Details.Views
             picker.IsDeviceValue = true;
             picker.Bind(BitmaskPickerControl.DeviceValueForegroundProperty, new Binding(DeviceOnlinePath)
             {
+                RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(TreeDataGrid) },
                 Converter = OnlineParameterColorConverter.Instance
             });
             picker.VerticalAlignment = VerticalAlignment.Center;
             return CreateCellBorder(picker);
         }
 
-        private Control CreateDefaultValueCell()
+        private static Control CreateDefaultValueCell()
         {
             var textBlock = new TextBlock();
             textBlock.Classes.Add("parameterValueStyle");
             textBlock.Bind(TextBlock.TextProperty, new Binding("DefaultValue")
             {
-                Converter = this.FindResource("EmptyFallback") as IValueConverter
+                Converter = new EmptyStringFallbackConverter()
             });
             return CreateCellBorder(textBlock);
         }

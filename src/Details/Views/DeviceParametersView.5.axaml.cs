@@ -4,11 +4,13 @@ using Avalonia.Controls.Primitives;
 using Avalonia.Controls.Templates;
 using Avalonia.Data;
 using Avalonia.Data.Converters;
+using Avalonia.Input;
 using Avalonia.Layout;
 using Avalonia.Media;
 using Avalonia.Media.Immutable;
 using Avalonia.Styling;
 using ConfigurationEditor.Infrastructure.Adapters.ViewModels;
+using ConfigurationEditor.Infrastructure.Details.Converters;
 using ConfigurationEditor.Infrastructure.Details.UserControls;
 using ConfigurationEditor.Infrastructure.Properties;
 
@@ -20,37 +22,13 @@ namespace ConfigurationEditor.Infrastructure.Details.Views;
 public partial class DeviceParametersView : UserControl
 {
     #region Fields
-    private static readonly IBrush CellBorderBrush = new ImmutableSolidColorBrush(0xFF3D414B);
     private static readonly IBrush TransparentBrush = new ImmutableSolidColorBrush(0x00FFFFFF);
     private static readonly IBrush DropDownGlyphBrush = new ImmutableSolidColorBrush(0xFF828DA9);
     private static readonly IBrush HintTextBrush = new ImmutableSolidColorBrush(0xFF585E6C);
     private static readonly IBrush OptionTextBrush = new ImmutableSolidColorBrush(0xFFC8CBD1);
     #endregion
 
-    #region Constructors
-    /// <summary>
-    ///     Инициализирует новый экземпляр класса <see cref="DeviceParametersView"/>.
-    /// </summary>
-    public DeviceParametersView()
-    {
-        InitializeComponent();
-    }
-    #endregion
-
     #region Methods
-    /// <summary>
-    ///     Создаёт ячейку с правой границей вокруг редактора.
-    /// </summary>
-    private static Border CreateCellBorder(Control child)
-    {
-        return new Border
-        {
-            BorderBrush = CellBorderBrush,
-            BorderThickness = new Thickness(0, 0, 1, 0),
-            Child = child
-        };
-    }
-
     /// <summary>
     ///     Создаёт подсказку, отображаемую поверх выпадающего списка.
     /// </summary>
@@ -75,7 +53,7 @@ public partial class DeviceParametersView : UserControl
     /// <summary>
     ///     Создаёт редактор параметра-перечисления.
     /// </summary>
-    private Control CreateEnumParameterEditor()
+    private static Control CreateEnumParameterEditor()
     {
         var comboBox = new ComboBox();
         comboBox.Classes.Add("configCombo");
@@ -118,7 +96,7 @@ public partial class DeviceParametersView : UserControl
         var grid = new Grid();
         grid.Children.Add(comboBox);
         grid.Children.Add(CreateHintText("Выберите значение", "ShowSelectHint"));
-        grid.Children.Add(CreateHintText(Resources.ReadOnlyValueWatermark, "ShowDisabledPlaceholder"));
+        grid.Children.Add(CreateHintText(Properties.Resources.ReadOnlyValueWatermark, "ShowDisabledPlaceholder"));
 
         return CreateCellBorder(grid);
     }
@@ -146,7 +124,7 @@ public partial class DeviceParametersView : UserControl
     /// <summary>
     ///     Создаёт шаблон параметра даты и времени.
     /// </summary>
-    private IDataTemplate CreateDateTimeParameterTemplate()
+    private static IDataTemplate CreateDateTimeParameterTemplate()
     {
         return new FuncDataTemplate<DateTimeParameterNode>((_, _) => CreateDateTimeParameterEditor(PickerMode.DateTime));
     }
@@ -154,7 +132,7 @@ public partial class DeviceParametersView : UserControl
     /// <summary>
     ///     Создаёт шаблон параметра даты.
     /// </summary>
-    private IDataTemplate CreateDateParameterTemplate()
+    private static IDataTemplate CreateDateParameterTemplate()
     {
         return new FuncDataTemplate<DateParameterNode>((_, _) => CreateDateTimeParameterEditor(PickerMode.DateOnly));
     }
@@ -162,7 +140,7 @@ public partial class DeviceParametersView : UserControl
     /// <summary>
     ///     Создаёт шаблон параметра времени.
     /// </summary>
-    private IDataTemplate CreateTimeParameterTemplate()
+    private static IDataTemplate CreateTimeParameterTemplate()
     {
         return new FuncDataTemplate<TimeParameterNode>((_, _) => CreateTimeParameterEditor());
     }
@@ -170,7 +148,7 @@ public partial class DeviceParametersView : UserControl
     /// <summary>
     ///     Создаёт редактор параметра даты и (или) времени.
     /// </summary>
-    private Control CreateDateTimeParameterEditor(PickerMode mode)
+    private static Control CreateDateTimeParameterEditor(PickerMode mode)
     {
         var picker = new DateTimePickerControl
         {
@@ -179,13 +157,11 @@ public partial class DeviceParametersView : UserControl
         picker.Bind(DateTimePickerControl.IsEditableProperty, new Binding("IsEditable"));
         picker.Focusable = false;
         picker.IsHitTestVisible = false;
-        // The stored PreparedValue passes through the DeviceDateTimeConverter resource in both
-        // directions, so a date picked in the control is written back through the same converter.
-        // If the resource cannot be found, the cast gives null and the binding works without a
-        // converter.
+        // The stored PreparedValue passes through the DeviceDateTimeConverter in both directions,
+        // so a date picked in the control is written back through the same converter.
         picker.Bind(DateTimePickerControl.SelectedDateTimeProperty, new Binding("PreparedValue")
         {
-            Converter = this.FindResource("DeviceDateTimeConverter") as IValueConverter,
+            Converter = DeviceDateTimeConverter.Instance,
             Mode = BindingMode.TwoWay
         });
 

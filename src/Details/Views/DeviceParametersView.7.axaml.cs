@@ -19,11 +19,6 @@ namespace ConfigurationEditor.Infrastructure.Details.Views
     // =============================================================
     public partial class DeviceParametersView : UserControl
     {
-        public DeviceParametersView()
-        {
-            InitializeComponent();
-        }
-
         /// <summary>
         /// Builds the template for an expander cell: a 3px status stripe docked left, then the cell
         /// border holding the chevron toggle and the PART_Content host. Only CellBorder and

@@ -307,7 +307,7 @@ public partial class DeviceParametersView : UserControl
         dtpc.PickerPopupClosed += handler;
     }
 
-    private void TextCell_LostFocus(object? sender, RoutedEventArgs e)
+    private static void TextCell_LostFocus(object? sender, RoutedEventArgs e)
     {
         if (sender is TextBox textBox)
         {
@@ -319,7 +319,7 @@ public partial class DeviceParametersView : UserControl
         }
     }
 
-    private void Parameter_TextBox_KeyDown(object? sender, KeyEventArgs e)
+    private static void Parameter_TextBox_KeyDown(object? sender, KeyEventArgs e)
     {
         if (sender is not TextBox textBox)
         {

@@ -1,0 +1,15 @@
+using Avalonia.Controls;
+
+namespace ConfigurationEditor.Infrastructure.Details.Views.Icons
+{
+    /// <summary>
+    /// Пустая заглушка иконки 20×20.
+    /// </summary>
+    public partial class ReadValuesActiveIcon : Canvas
+    {
+        public ReadValuesActiveIcon()
+        {
+            InitializeComponent();
+        }
+    }
+}
