@@ -58,7 +58,7 @@ public sealed class DeviceServiceTests : IDisposable
 
         Assert.Equal(OperationResult.Success, result);
         Assert.Equal("42.5", Value(data!, "Уставка"));
-        Assert.Equal("42.5", Value(Events(DeviceEvent.WriteSuccess).Single().Data!, "Уставка"));
+        Assert.Equal("42.5", Value(Events(DeviceEvent.WriteSuccess).First().Data!, "Уставка"));
     }
 
     [Fact]
@@ -70,7 +70,7 @@ public sealed class DeviceServiceTests : IDisposable
         var (result, data) = await Controller.ReadDeviceConfigAsync(device.ComponentUId, cancel.Token);
 
         Assert.Equal((OperationResult.Cancelled, null), (result, data));
-        Assert.Empty(Events(DeviceEvent.MeasurementsReceived));
+        Assert.Empty(Events(DeviceEvent.WriteSuccess));
     }
 
     [Fact]

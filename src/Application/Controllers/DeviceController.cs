@@ -218,7 +218,7 @@ public class DeviceController : IDomainController, IDisposable
 
         var (result, data) = await service.ReadConfigurationAsync(DeviceOperationType.Read, ct);
         if (result == OperationResult.Success)
-            RaiseDeviceStatusChanged(componentUId, DeviceEvent.MeasurementsReceived, data);
+            RaiseDeviceStatusChanged(componentUId, DeviceEvent.WriteSuccess, data);
         return (result, data);
     }
 
