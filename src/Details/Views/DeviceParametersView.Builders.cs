@@ -110,7 +110,9 @@ public partial class DeviceParametersView
         picker.Bind(BitmaskPickerControl.SizeBytesProperty, new Binding("SizeBytes"));
         picker.Bind(BitmaskPickerControl.IsEditableProperty, new Binding("IsEditable"));
         picker.Bind(BackgroundProperty, new Binding("CellValidColor"));
-        return CreateCellBorder(picker);
+        var border = CreateCellBorder(picker);
+        border.Background = TransparentBrush;
+        return border;
     });
 
     private static object BuildEnumPreparedTemplate(IServiceProvider? _) =>
