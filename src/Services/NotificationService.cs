@@ -68,8 +68,10 @@ namespace ConfigurationEditor.Infrastructure.Services
                 return;
             }
 
-            // Reuses a manager already in the window's tree before adding a second one.
+            // Reuses a manager already in the window's tree before adding a second one. A new manager
+            // gets its template at once, since Show drops a message until the template is applied.
             this._manager = this.FindExisting(mainWindow) ?? this.CreateManager(mainWindow);
+            this._manager.ApplyTemplate();
         }
 
         private WindowNotificationManager CreateManager(TopLevel topLevel)

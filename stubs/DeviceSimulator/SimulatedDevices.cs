@@ -68,7 +68,7 @@ public class SimulatedDevices : IDeviceGateway
             var file = Path.Combine(Path.GetDirectoryName(settingsFile)!, unit.ParameterFile);
             unit.Configuration = DeviceParameters.FromJson(File.ReadAllText(file))!;
             foreach (var parameter in unit.Configuration.AllParameters())
-                parameter.DeviceValue = parameter.DefaultValue;
+                parameter.DeviceValue ??= parameter.DefaultValue;
         }
     }
 

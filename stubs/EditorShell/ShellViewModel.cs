@@ -80,6 +80,15 @@ public partial class ShellViewModel : ObservableObject, IErrorChannel, IAgent<Ex
         }
     }
 
+    /// <summary>Closes the tabs of removed devices.</summary>
+    private void CloseDocumentsOf(IReadOnlyCollection<Guid> componentUIds)
+    {
+        foreach (var document in Documents.Where(d => componentUIds.Contains(d.UniqueId)).ToList())
+        {
+            CloseDocument(document);
+        }
+    }
+
     [RelayCommand]
     private Task OpenOfflineAdding() => OpenDocument(OfflineAddingUrn, Guid.Empty);
 
@@ -140,12 +149,10 @@ public partial class ShellViewModel : ObservableObject, IErrorChannel, IAgent<Ex
                 break;
             case RemoveDeviceResult r:
                 Devices.Remove(Devices.First(d => d.Id == r.CorrelationId));
-                foreach (var document in Documents.Where(d => d.UniqueId == r.CorrelationId).ToList())
-                {
-                    CloseDocument(document);
-                }
+                CloseDocumentsOf([r.CorrelationId]);
                 break;
             case ResetResult:
+                CloseDocumentsOf(Devices.Select(d => d.Id).ToList());
                 Devices.Clear();
                 break;
             case GetTagMapResponse r:

@@ -174,18 +174,21 @@ public sealed class ParametersTabTests : IDisposable
     }
 
     [AvaloniaFact]
-    public async Task RebootAndFactoryResetComplete()
+    public async Task RebootTakesTheUnitDownUntilItAnswersAndFactoryResetRestoresTheDefaults()
     {
-        var vm = await OpenConnected("127.0.0.11");
-        var unit = _host.Devices.Units.Single(u => u.Address == "127.0.0.11");
-        unit.Configuration.AllParameters().Single(p => p.Name == "Гистерезис").DeviceValue = "7";
+        var vm = await OpenConnected("127.0.0.13");
+        var unit = _host.Devices.Units.Single(u => u.Address == "127.0.0.13");
+        var started = DateTime.UtcNow;
 
         await vm.RebootDeviceCommand.ExecuteAsync(null);
         await Host.Until(() => vm.IsDeviceOnline && !vm.IsProgressBarVisible);
+        Assert.True(unit.DownUntil > started && DateTime.UtcNow >= unit.DownUntil);
+
+        Assert.Equal("250", Node(vm, "Время импульса").DeviceValue);
         await ConfirmWith(() => vm.FactoryResetCommand.ExecuteAsync(null));
 
-        Assert.Equal("0.5", unit.Configuration.AllParameters().Single(p => p.Name == "Гистерезис").DeviceValue);
-        Assert.Equal("0.5", Node(vm, "Гистерезис").DeviceValue);
+        Assert.Equal("100", unit.Configuration.AllParameters().Single(p => p.Name == "Время импульса").DeviceValue);
+        Assert.Equal("100", Node(vm, "Время импульса").DeviceValue);
     }
 
     [AvaloniaFact]

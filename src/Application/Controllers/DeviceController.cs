@@ -125,6 +125,7 @@ public class DeviceController : IDomainController, IDisposable
     {
         GetDevice(componentUId).RestoreFrom(_saved[componentUId]);
         ComponentLoaded?.Invoke(componentUId);
+        RaiseDeviceStatusChanged(componentUId, DeviceEvent.Updated, null);
     }
 
     public void Remove(Guid componentUId)

@@ -14,5 +14,5 @@ public class DeviceOperationActiveIconVisibilityConverter : IValueConverter
            && Enum.TryParse(operationText, out DeviceOperation operationToCompare) && operation == operationToCompare;
 
     public object ConvertBack(object? value, Type targetType, object? parameter, CultureInfo culture) =>
-        throw new NotImplementedException();
+        throw new NotSupportedException();
 }

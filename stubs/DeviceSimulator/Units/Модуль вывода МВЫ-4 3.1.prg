@@ -9,7 +9,7 @@
    "parameters": [
     { "kind": "bool", "name": "Выход 1", "accessRights": "Write", "modbusInfo": { "address": 0, "sizeBytes": 2 }, "defaultValue": false },
     { "kind": "bool", "name": "Выход 2", "accessRights": "Write", "modbusInfo": { "address": 2, "sizeBytes": 2 }, "defaultValue": false },
-    { "kind": "unsigned", "name": "Время импульса", "accessRights": "ReadWrite", "modbusInfo": { "address": 4, "sizeBytes": 2 }, "defaultValue": "100", "minValue": "10", "maxValue": "10000", "suffix": "мс" }
+    { "kind": "unsigned", "name": "Время импульса", "accessRights": "ReadWrite", "modbusInfo": { "address": 4, "sizeBytes": 2 }, "deviceValue": "250", "defaultValue": "100", "minValue": "10", "maxValue": "10000", "suffix": "мс" }
    ]
   },
   {
