@@ -43,6 +43,8 @@ public class DeviceControllerTests
         var device = OpenRegulator();
         var loaded = new List<Guid>();
         _controller.ComponentLoaded += loaded.Add;
+        var updated = new List<Guid>();
+        _controller.DeviceStatusChanged += (id, e, _) => { if (e == DeviceEvent.Updated) updated.Add(id); };
 
         Setpoint(device).PreparedValue = "30";
         _controller.Save(device.ComponentUId);
@@ -52,6 +54,7 @@ public class DeviceControllerTests
 
         Assert.Equal(("30", "Регулятор РТ-10"), (Setpoint(device).PreparedValue, device.InstanceName));
         Assert.Equal([device.ComponentUId], loaded);
+        Assert.Equal([device.ComponentUId], updated);
     }
 
     [Fact]

@@ -87,6 +87,21 @@ public sealed class ParametersTabTests : IDisposable
     }
 
     [AvaloniaFact]
+    public async Task ARollbackRebuildsTheTreeWithItsColumnsFillingTheWidth()
+    {
+        var presenter = await OpenFromFile();
+        var window = new Window { Width = 1400, Height = 800, Content = presenter };
+        window.DataTemplates.AddRange(_host.Module.ViewTemplates);
+        window.Show();
+        await Host.Until(() => presenter.ViewModel!.TreeSource.Columns[0].ActualWidth > 100);
+        var width = presenter.ViewModel!.TreeSource.Columns[0].ActualWidth;
+
+        await _host.Module.MessageEndPoint.Dispatch(new RollbackChangesCommand { CorrelationId = presenter.UniqueId });
+
+        await Host.Until(() => presenter.ViewModel.TreeSource.Columns[0].ActualWidth == width);
+    }
+
+    [AvaloniaFact]
     public async Task SearchShowsMatchingCataloguesExpandedAndClearingRestoresTheTree()
     {
         var vm = (await OpenFromFile()).ViewModel!;

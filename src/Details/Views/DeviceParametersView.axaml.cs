@@ -22,6 +22,14 @@ public partial class DeviceParametersView : UserControl
     public DeviceParametersView()
     {
         InitializeComponent();
+        // The grid hands the viewport width to its columns only when the viewport changes, so a
+        // source set after layout, such as the tree rebuilt by a rollback, gets it here; otherwise
+        // its star columns keep their minimum widths.
+        parametersTreeDataGrid.PropertyChanged += (_, args) =>
+        {
+            if (args.Property == TreeDataGrid.SourceProperty && parametersTreeDataGrid.Scroll is { } scroll)
+                parametersTreeDataGrid.Columns?.ViewportChanged(new Rect(scroll.Viewport));
+        };
     }
 
     protected override void OnLoaded(RoutedEventArgs e)
