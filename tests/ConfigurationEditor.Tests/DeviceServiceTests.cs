@@ -46,9 +46,11 @@ public sealed class DeviceServiceTests : IDisposable
     public async Task ACancelledReadEndsAsCancelledAndDeliversNothing()
     {
         var device = await AddConnected("127.0.0.11");
-        using var cancel = new CancellationTokenSource(TimeSpan.FromMilliseconds(50));
+        using var cancel = new CancellationTokenSource();
 
-        var (result, data) = await Controller.ReadDeviceConfigAsync(device.ComponentUId, cancel.Token);
+        var reading = Controller.ReadDeviceConfigAsync(device.ComponentUId, cancel.Token);
+        cancel.Cancel();
+        var (result, data) = await reading;
 
         Assert.Equal((OperationResult.Cancelled, null), (result, data));
         Assert.Empty(Events(DeviceEvent.WriteSuccess));

@@ -6,6 +6,9 @@ using Avalonia.Markup.Xaml.Styling;
 using Avalonia.Themes.Fluent;
 
 [assembly: AvaloniaTestApplication(typeof(ConfigurationEditor.Tests.TestApp))]
+// The module posts to Dispatcher.UIThread from plain tests too; run in parallel, one of them could
+// create that dispatcher while the headless session resets it, and a headless test then failed.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace ConfigurationEditor.Tests;
 
