@@ -1,4 +1,7 @@
 using AgentModel.Contract;
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Headless;
 using Avalonia.Threading;
 using ConfigurationEditor.Application.Controllers;
 using ConfigurationEditor.Infrastructure;
@@ -63,6 +66,16 @@ public sealed class Host : IDisposable
         }
 
         Assert.True(condition());
+    }
+
+    /// <summary>Rests the pointer on the control past its tooltip delay and tells whether its tip opened.</summary>
+    public static async Task<bool> TipOpensOnHover(Window window, Control control)
+    {
+        window.MouseMove(new Point(1, 1));
+        window.MouseMove(control.TranslatePoint(new Point(5, 5), window)!.Value);
+        await Task.Delay(400);
+        Dispatcher.UIThread.RunJobs();
+        return ToolTip.GetIsOpen(control);
     }
 
     public void Dispose() => Module.Dispose();

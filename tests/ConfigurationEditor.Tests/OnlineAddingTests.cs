@@ -1,6 +1,9 @@
+using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
+using Avalonia.VisualTree;
 using ConfigurationEditor.Infrastructure.Adapters.Presenters;
 using ConfigurationEditor.Infrastructure.Adapters.ViewModels;
+using ConfigurationEditor.Infrastructure.Details.UserControls;
 using ConfigurationEditor.Infrastructure.Properties;
 using ConfigurationEditor.Messages.Messages;
 using ConfigurationEditor.Messages.Queries;
@@ -107,5 +110,26 @@ public class OnlineAddingTests
         vm.GoBackCommand.Execute(null);
         Assert.Same(main.DeviceConnectionViewModel, main.ActiveLeftViewModel);
         Assert.False(host.Dhcp.IsStarted);
+    }
+
+    [AvaloniaFact]
+    public async Task TheIpFieldOpensATipOnlyWhenItHasAnError()
+    {
+        using var host = new Host();
+        var factory = host.Module.DocumentFactories.Single(f => f.DocumentUrn.NamespaceSpecificString == "online_device_adding_editor.extension");
+        var presenter = Assert.IsType<MainPresenter>(await factory.CreateDocument(Guid.NewGuid()));
+        var vm = Assert.IsType<MainViewModel>(presenter.Context).DeviceConnectionViewModel;
+        vm.IsTcpMode = true;
+        vm.IpAddressInput = "127.0.0.50";
+        var window = new Window { Width = 1500, Height = 900, Content = presenter };
+        window.DataTemplates.AddRange(host.Module.ViewTemplates);
+        window.Show();
+        window.UpdateLayout();
+        var field = window.GetVisualDescendants().OfType<ErrorTextBox>().First(f => f.IsEffectivelyVisible).GetVisualDescendants().OfType<TextBox>().First();
+
+        Assert.False(await Host.TipOpensOnHover(window, field));
+        vm.IpAddressInput = "127.0.0.999";
+        vm.FindDeviceCommand.Execute(null);
+        Assert.True(await Host.TipOpensOnHover(window, field));
     }
 }

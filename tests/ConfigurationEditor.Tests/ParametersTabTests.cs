@@ -107,6 +107,22 @@ public sealed class ParametersTabTests : IDisposable
     }
 
     [AvaloniaFact]
+    public async Task APreparedValueOpensATipOnlyWhenItIsInvalid()
+    {
+        var presenter = await OpenFromFile();
+        var window = ShowInWindow(presenter);
+        var vm = presenter.ViewModel!;
+        Node(vm, "Уставка").PreparedValue = "42";
+        Node(vm, "Коррекция датчика").PreparedValue = "500";
+        vm.ExpandAllCommand.Execute(null);
+        await Host.Until(() => window.GetVisualDescendants().OfType<TextBox>().Any(t => t.DataContext == Node(vm, "Уставка")));
+
+        Border Cell(string name) => window.GetVisualDescendants().OfType<TextBox>().First(t => t.DataContext == Node(vm, name)).FindAncestorOfType<Border>()!;
+        Assert.False(await Host.TipOpensOnHover(window, Cell("Уставка")));
+        Assert.True(await Host.TipOpensOnHover(window, Cell("Коррекция датчика")));
+    }
+
+    [AvaloniaFact]
     public async Task SearchShowsMatchingCataloguesExpandedAndClearingRestoresTheTree()
     {
         var vm = (await OpenFromFile()).ViewModel!;

@@ -228,6 +228,8 @@ public partial class DeviceParametersView
         var toolTip = new ToolTip { Theme = CreateToolTipTheme() };
         toolTip.Bind(ContentControl.ContentProperty, new Binding("ErrorToolTip"));
         ToolTip.SetTip(border, toolTip);
+        // ErrorToolTip raises no change, so whether there is an error is read as the tip opens.
+        border.AddHandler(ToolTip.ToolTipOpeningEvent, (_, e) => e.Cancel = string.IsNullOrEmpty((border.DataContext as ParameterNode)?.ErrorMessage));
 
         var textBox = new TextBox
         {
