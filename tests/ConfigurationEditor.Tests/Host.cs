@@ -68,6 +68,15 @@ public sealed class Host : IDisposable
         Assert.True(condition());
     }
 
+    /// <summary>Shows a tab in a window, with the module's views, as the editor shows it.</summary>
+    public Window ShowInWindow(object presenter)
+    {
+        var window = new Window { Width = 1400, Height = 2000, Content = presenter };
+        window.DataTemplates.AddRange(Module.ViewTemplates);
+        window.Show();
+        return window;
+    }
+
     /// <summary>Rests the pointer on the control past its tooltip delay and tells whether its tip opened.</summary>
     public static async Task<bool> TipOpensOnHover(Window window, Control control)
     {

@@ -12,12 +12,13 @@ namespace ConfigurationEditor.Tests;
 
 public class OnlineAddingTests
 {
-    private static async Task<MainViewModel> OpenTab(Host host)
+    private static async Task<MainPresenter> OpenPresenter(Host host)
     {
         var factory = host.Module.DocumentFactories.Single(f => f.DocumentUrn.NamespaceSpecificString == "online_device_adding_editor.extension");
-        var presenter = Assert.IsType<MainPresenter>(await factory.CreateDocument(Guid.NewGuid()));
-        return Assert.IsType<MainViewModel>(presenter.Context);
+        return Assert.IsType<MainPresenter>(await factory.CreateDocument(Guid.NewGuid()));
     }
+
+    private static async Task<MainViewModel> OpenTab(Host host) => Assert.IsType<MainViewModel>((await OpenPresenter(host)).Context);
 
     private static async Task<string[]> Search(DeviceConnectionViewModel vm)
     {
@@ -116,15 +117,11 @@ public class OnlineAddingTests
     public async Task TheIpFieldOpensATipOnlyWhenItHasAnError()
     {
         using var host = new Host();
-        var factory = host.Module.DocumentFactories.Single(f => f.DocumentUrn.NamespaceSpecificString == "online_device_adding_editor.extension");
-        var presenter = Assert.IsType<MainPresenter>(await factory.CreateDocument(Guid.NewGuid()));
+        var presenter = await OpenPresenter(host);
         var vm = Assert.IsType<MainViewModel>(presenter.Context).DeviceConnectionViewModel;
         vm.IsTcpMode = true;
         vm.IpAddressInput = "127.0.0.50";
-        var window = new Window { Width = 1500, Height = 900, Content = presenter };
-        window.DataTemplates.AddRange(host.Module.ViewTemplates);
-        window.Show();
-        window.UpdateLayout();
+        var window = host.ShowInWindow(presenter);
         var field = window.GetVisualDescendants().OfType<ErrorTextBox>().First(f => f.IsEffectivelyVisible).GetVisualDescendants().OfType<TextBox>().First();
 
         Assert.False(await Host.TipOpensOnHover(window, field));

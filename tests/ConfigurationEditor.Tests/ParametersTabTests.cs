@@ -47,15 +47,6 @@ public sealed class ParametersTabTests : IDisposable
 
     private static ParameterNode Node(DeviceConfigViewModel vm, string name) => Nodes(vm.TreeSource.Items).Single(n => n.Name == name);
 
-    /// <summary>Shows the tab in a window, with the module's views, as the editor shows it.</summary>
-    private Window ShowInWindow(DeviceParametersPresenter presenter)
-    {
-        var window = new Window { Width = 1400, Height = 2000, Content = presenter };
-        window.DataTemplates.AddRange(_host.Module.ViewTemplates);
-        window.Show();
-        return window;
-    }
-
     /// <summary>Answers the next confirmation dialog the tab shows with Ok.</summary>
     private static async Task ConfirmWith(Func<Task> action)
     {
@@ -81,7 +72,7 @@ public sealed class ParametersTabTests : IDisposable
     public async Task TheTreeShowsTheFileCataloguesWithAnEditorForEachKind()
     {
         var presenter = await OpenFromFile();
-        var window = ShowInWindow(presenter);
+        var window = _host.ShowInWindow(presenter);
 
         Assert.Equal(["Регулирование", "Сеть", "Часы", "Диагностика"], presenter.ViewModel!.TreeSource.Items.Select(n => n.Name));
         presenter.ViewModel.ExpandAllCommand.Execute(null);
@@ -97,7 +88,7 @@ public sealed class ParametersTabTests : IDisposable
     public async Task ARollbackRebuildsTheTreeWithItsColumnsFillingTheWidth()
     {
         var presenter = await OpenFromFile();
-        ShowInWindow(presenter);
+        _host.ShowInWindow(presenter);
         await Host.Until(() => presenter.ViewModel!.TreeSource.Columns[0].ActualWidth > 100);
         var width = presenter.ViewModel!.TreeSource.Columns[0].ActualWidth;
 
@@ -110,7 +101,7 @@ public sealed class ParametersTabTests : IDisposable
     public async Task APreparedValueOpensATipOnlyWhenItIsInvalid()
     {
         var presenter = await OpenFromFile();
-        var window = ShowInWindow(presenter);
+        var window = _host.ShowInWindow(presenter);
         var vm = presenter.ViewModel!;
         Node(vm, "Уставка").PreparedValue = "42";
         Node(vm, "Коррекция датчика").PreparedValue = "500";
