@@ -1,9 +1,12 @@
+using System.Net;
+using System.Net.NetworkInformation;
 using AgentModel.Contract;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Headless;
 using Avalonia.Threading;
 using ConfigurationEditor.Application.Controllers;
+using ConfigurationEditor.DeviceCommunication.DhcpServer;
 using ConfigurationEditor.Infrastructure;
 using DeviceSimulator;
 using EditorModule.MessageSystem;
@@ -29,6 +32,28 @@ public sealed class Resolved<T>(T value)
     public T Value => value;
 }
 
+/// <summary>Hands everything on to the host's DHCP server and keeps the last config the module set.</summary>
+public sealed class RecordingDhcpServer(IDhcpServer inner) : IDhcpServer
+{
+    public DhcpServerConfig? LastConfig { get; private set; }
+
+    public event EventHandler<IPAddress> IpAcknowledged
+    {
+        add => inner.IpAcknowledged += value;
+        remove => inner.IpAcknowledged -= value;
+    }
+
+    public bool IsStarted => inner.IsStarted;
+
+    public IEnumerable<NetworkInterface> GetAvailableNetworkInterfaces() => inner.GetAvailableNetworkInterfaces();
+
+    public void Start() => inner.Start();
+
+    public void Stop() => inner.Stop();
+
+    public DhcpServerProperties? SetConfig(DhcpServerConfig config) => inner.SetConfig(LastConfig = config);
+}
+
 /// <summary>The module started as the editor starts it, with recording host agents.</summary>
 public sealed class Host : IDisposable
 {
@@ -40,12 +65,15 @@ public sealed class Host : IDisposable
     {
         Devices = new SimulatedDevices(Path.Combine(AppContext.BaseDirectory, "simulated-devices.json"));
         Dhcp = new SimulatedDhcpServer(Devices);
-        Module = new ConfigurationEditorModule(Errors, Errors, new Recorder<LogMessage>(), Bus, Devices, Dhcp);
+        DhcpConfigs = new RecordingDhcpServer(Dhcp);
+        Module = new ConfigurationEditorModule(Errors, Errors, new Recorder<LogMessage>(), Bus, Devices, DhcpConfigs);
     }
 
     public SimulatedDevices Devices { get; }
 
     public SimulatedDhcpServer Dhcp { get; }
+
+    public RecordingDhcpServer DhcpConfigs { get; }
 
     public ConfigurationEditorModule Module { get; }
 

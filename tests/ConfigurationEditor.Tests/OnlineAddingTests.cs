@@ -1,3 +1,4 @@
+using System.Net;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.VisualTree;
@@ -107,6 +108,9 @@ public class OnlineAddingTests
         Assert.Equal("20-0003", device.FactoryNumber);
         Assert.NotNull(device.DeviceInfo!.Parameters);
         Assert.Equal(device.IpAddress, host.Devices.Units.Single(u => u.FactoryNumber == "20-0003").Address);
+
+        vm.PreferredDnsInput = "192.168.5.1";
+        Assert.Contains(IPAddress.Parse("192.168.5.1"), host.DhcpConfigs.LastConfig!.DnsServers);
 
         vm.GoBackCommand.Execute(null);
         Assert.Same(main.DeviceConnectionViewModel, main.ActiveLeftViewModel);

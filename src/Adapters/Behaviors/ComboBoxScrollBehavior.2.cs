@@ -50,7 +50,7 @@ public static class ComboBoxScrollBehavior
             if (e.NewValue.GetValueOrDefault())
             {
                 cb.AddHandler(InputElement.PointerWheelChangedEvent, OnWheelChanged,
-                    RoutingStrategies.Bubble, handledEventsToo: true);
+                    RoutingStrategies.Tunnel, handledEventsToo: true);
             }
         }
 

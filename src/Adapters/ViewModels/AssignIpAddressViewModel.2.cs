@@ -167,16 +167,31 @@ public partial class AssignIpAddressViewModel : ObservableObject, IDisposable
 
     private DhcpServerConfig GetDhcpServerConfig()
     {
-        // An unparsable IpAddress becomes null here. The mask and the three alternate DNS fields
-        // must parse, because IPAddress.Parse throws on bad text.
+        // An unparsable IpAddress becomes null here. The mask and the four DNS fields must parse,
+        // because IPAddress.Parse throws on bad text; SetDhcpServerConfig pushes nothing then.
         IPAddress.TryParse(IpAddress, out var ipAddress);
         return new DhcpServerConfig(
             SelectedNetworkInterface.Interface,
             ipAddress,
             IPAddress.Parse(SubnetMask),
         [
-            IPAddress.Parse(AlternateDns1), IPAddress.Parse(AlternateDns2), IPAddress.Parse(AlternateDns3)
+            IPAddress.Parse(PreferredDns), IPAddress.Parse(AlternateDns1), IPAddress.Parse(AlternateDns2), IPAddress.Parse(AlternateDns3)
         ]);
+    }
+
+    private DhcpServerProperties? SetDhcpServerConfig()
+    {
+        // With no adapter there is nothing to configure, and a field left mid-edit does not
+        // parse; in both cases no config is pushed.
+        if (SelectedNetworkInterface is null) return null;
+        try
+        {
+            return _dhcpServer.SetConfig(GetDhcpServerConfig());
+        }
+        catch (FormatException)
+        {
+            return null;
+        }
     }
 
     /// <summary>
@@ -245,50 +260,50 @@ public partial class AssignIpAddressViewModel : ObservableObject, IDisposable
     {
         // Text that does not parse is ignored, so partial typing never reaches the server.
         if (!IPAddress.TryParse(value, out _)) return;
-        _dhcpServer.SetConfig(GetDhcpServerConfig());
+        SetDhcpServerConfig();
     }
 
     partial void OnPortChanged(string value)
     {
         // Only a whole number from 1 to 65535 triggers a config push.
         if (!int.TryParse(value, out var portNumber) || portNumber is < 1 or > 65535) return;
-        _dhcpServer.SetConfig(GetDhcpServerConfig());
+        SetDhcpServerConfig();
     }
 
     partial void OnSubnetMaskChanged(string value)
     {
         if (!IPAddress.TryParse(value, out _)) return;
-        _dhcpServer.SetConfig(GetDhcpServerConfig());
+        SetDhcpServerConfig();
     }
 
     partial void OnDefaultGatewayChanged(string value)
     {
         if (!IPAddress.TryParse(value, out _)) return;
-        _dhcpServer.SetConfig(GetDhcpServerConfig());
+        SetDhcpServerConfig();
     }
 
     partial void OnPreferredDnsChanged(string value)
     {
         if (!IPAddress.TryParse(value, out _)) return;
-        _dhcpServer.SetConfig(GetDhcpServerConfig());
+        SetDhcpServerConfig();
     }
 
     partial void OnAlternateDns1Changed(string value)
     {
         if (!IPAddress.TryParse(value, out _)) return;
-        _dhcpServer.SetConfig(GetDhcpServerConfig());
+        SetDhcpServerConfig();
     }
 
     partial void OnAlternateDns2Changed(string value)
     {
         if (!IPAddress.TryParse(value, out _)) return;
-        _dhcpServer.SetConfig(GetDhcpServerConfig());
+        SetDhcpServerConfig();
     }
 
     partial void OnAlternateDns3Changed(string value)
     {
         if (!IPAddress.TryParse(value, out _)) return;
-        _dhcpServer.SetConfig(GetDhcpServerConfig());
+        SetDhcpServerConfig();
     }
 
     partial void OnSelectedNetworkInterfaceChanged(NetworkInterfaceItem value)
@@ -296,7 +311,7 @@ public partial class AssignIpAddressViewModel : ObservableObject, IDisposable
         if (value == null) return;
 
         // A null result means there are no values to copy back into the fields.
-        var config = _dhcpServer.SetConfig(GetDhcpServerConfig());
+        var config = SetDhcpServerConfig();
         if (config == null) return;
 
         // Each of these assignments fires its own change handler, which pushes the config again

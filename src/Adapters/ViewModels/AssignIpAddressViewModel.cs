@@ -211,13 +211,15 @@ internal partial class AssignIpAddressViewModel : ValidationViewModel, IDisposab
             IPAddress.TryParse(IpAddressInput, out var ipOut);
 
             // IPAddress.Parse throws FormatException on an invalid mask or DNS text, and a missing
-            // adapter throws on .Interface; the catch turns all of these into a null result.
+            // adapter throws on .Interface; the catch turns all of these into a null result. The
+            // preferred DNS leads the list, ahead of the alternates.
             var cfg = new DhcpServerConfig(
                 device: SelectedNetworkInterface.Interface,
                 ipAddress: ipOut,
                 subnetMask: IPAddress.Parse(SubnetMaskInput),
                 dnsServers: new List<IPAddress>
                 {
+                    IPAddress.Parse(PreferredDnsInput),
                     IPAddress.Parse(AlternateDns1Input),
                     IPAddress.Parse(AlternateDns2Input),
                     IPAddress.Parse(AlternateDns3Input)

@@ -47,12 +47,10 @@ public class CatalogueNode : ParameterNode
     }
 
     /// <summary>
-    /// Before loading, asking Children triggers the load; afterwards a catalogue child counts only
-    /// if it is expandable itself, so empty catalogue chains show no expander.
+    /// AllChildren loads the children on first use. A catalogue child counts only if it is
+    /// expandable itself, so empty catalogue chains show no expander.
     /// </summary>
-    public override bool IsExpandable => _allChildren == null
-        ? Children.Any()
-        : _allChildren.Any(c => c is not CatalogueNode || c.IsExpandable);
+    public override bool IsExpandable => AllChildren.Any(c => c is not CatalogueNode || c.IsExpandable);
 
     public override bool IsExpanded
     {

@@ -262,7 +262,7 @@ partial class DeviceConnectionViewModel : ValidationViewModel
             return;
         }
         // Not awaited, so the command returns at once and the search goes on in the background.
-        _ = FindDevicesAsync();
+        _ = TryCatchAsync(FindDevicesAsync);
     }
 
     private async Task FindDevicesAsync()

@@ -328,7 +328,7 @@ namespace ConfigurationEditor.Infrastructure.Adapters.ViewModels
                 return;
             }
 
-            _ = FindDevicesAsync();
+            _ = TryCatchAsync(FindDevicesAsync);
         }
 
         // this method is executed with setting property IsSearchingDevices to false.

@@ -43,6 +43,10 @@ namespace ConfigurationEditor.Infrastructure.Adapters.ViewModels
                     OnPropertyChanged(nameof(FactoryNumber));
                     OnPropertyChanged(nameof(Id));
                     OnPropertyChanged(nameof(IpAddress));
+                    OnPropertyChanged(nameof(ListFactoryName));
+                    OnPropertyChanged(nameof(ListFirmwareVersion));
+                    OnPropertyChanged(nameof(IsPlaceholder));
+                    OnPropertyChanged(nameof(InfoName));
                 }
             }
         }
@@ -144,6 +148,10 @@ namespace ConfigurationEditor.Infrastructure.Adapters.ViewModels
             OnPropertyChanged(nameof(AboutDevice));
             OnPropertyChanged(nameof(HasOfflineInfo));
             OnPropertyChanged(nameof(HasDetailedInfo));
+            OnPropertyChanged(nameof(InfoName));
+            OnPropertyChanged(nameof(IsImageVisible));
+            OnPropertyChanged(nameof(IsWhatsNewVisible));
+            OnPropertyChanged(nameof(IsAboutDeviceVisible));
         }
 
         /// <summary>
@@ -156,11 +164,12 @@ namespace ConfigurationEditor.Infrastructure.Adapters.ViewModels
         {
             get
             {
-                string name = (string.IsNullOrEmpty(_templateDeviceInfo?.Algorithm?.Name) ?
-                    _templateDeviceInfo?.Name : _templateDeviceInfo.Algorithm.Name) ?? string.Empty;
+                var info = _templateDeviceInfo ?? _onlineDeviceInfo;
+                string name = (string.IsNullOrEmpty(info?.Algorithm?.Name) ?
+                    info?.Name : info.Algorithm.Name) ?? string.Empty;
 
-                string firmware = (string.IsNullOrEmpty(_templateDeviceInfo?.Algorithm?.Version) ?
-                    _templateDeviceInfo?.FirmwareVersion : _templateDeviceInfo.Algorithm.Version) ?? string.Empty;
+                string firmware = (string.IsNullOrEmpty(info?.Algorithm?.Version) ?
+                    info?.FirmwareVersion : info.Algorithm.Version) ?? string.Empty;
 
                 // Examples: "A" and "1.2" give "A / 1.2"; "A" and "" give "A"; "" and "1.2" give
                 // "1.2".

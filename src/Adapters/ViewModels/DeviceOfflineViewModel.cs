@@ -72,6 +72,7 @@ namespace ConfigurationEditor.Infrastructure.Adapters.ViewModels
         {
             // Calls made while loading or adding are ignored.
             if (IsBusy) return;
+            IsBusy = true;
 
             Task.Run(() =>
             {
@@ -93,7 +94,10 @@ namespace ConfigurationEditor.Infrastructure.Adapters.ViewModels
                         _controller.AddOfflineDevice(deviceParams, devInfo.Name); 
                     }
                 }
-                catch { }
+                catch (Exception ex)
+                {
+                    _errorChannel.Send(ex);
+                }
                 finally
                 {
                     // The busy status stays on screen for at least 300 ms after the work ends.
@@ -129,6 +133,9 @@ namespace ConfigurationEditor.Infrastructure.Adapters.ViewModels
             SelectedDevice = null;
             LastSelectedNode = null;
             _allNodes = new();
+            // Built apart and published at the end, so a search on the UI thread never walks a
+            // list that is still being filled.
+            var allNodes = new ObservableCollection<DeviceOfflineNode>();
 
             if (deviceCategories == null)
                 return;
@@ -169,9 +176,10 @@ namespace ConfigurationEditor.Infrastructure.Adapters.ViewModels
                     if (!string.IsNullOrEmpty(SearchText))
                         categoryNode.IsExpanded = true;
 
-                    _allNodes.Add(categoryNode);
+                    allNodes.Add(categoryNode);
                 }
             }
+            _allNodes = allNodes;
         }
 
         /// <summary>

@@ -16,6 +16,9 @@ namespace ConfigurationEditor.Infrastructure.Details.Views;
 
 public partial class DeviceOfflineView : UserControl
 {
+    // Set once the search grid's visibility handler is added, so a reload adds no second one.
+    private bool _searchBoxAutoFocusSubscribed;
+
     public DeviceOfflineView()
     {
         // With Tunnel routing and handledEventsToo set to true, this runs before the TreeView sees
@@ -55,10 +58,11 @@ public partial class DeviceOfflineView : UserControl
     private void SubscribeSearchBoxAutoFocus()
     {
         var searchGrid = this.FindControl<Grid>("SearchGrid");
-        if (searchGrid is null)
+        if (searchGrid is null || _searchBoxAutoFocusSubscribed)
         {
             return;
         }
+        _searchBoxAutoFocusSubscribed = true;
 
         searchGrid.PropertyChanged += (_, args) =>
         {

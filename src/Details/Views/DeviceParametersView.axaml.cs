@@ -18,6 +18,8 @@ namespace ConfigurationEditor.Infrastructure.Details.Views;
 public partial class DeviceParametersView : UserControl
 {
     private const double TreeBottomScrollSpace = 18d;
+    // Set once the search grid's visibility handler is added, so a reload adds no second one.
+    private bool _searchBoxAutoFocusSubscribed;
 
     public DeviceParametersView()
     {
@@ -370,10 +372,11 @@ public partial class DeviceParametersView : UserControl
     {
         // XAML name: searchGrid
         var searchGrid = this.FindControl<Grid>("searchGrid");
-        if (searchGrid is null)
+        if (searchGrid is null || _searchBoxAutoFocusSubscribed)
         {
             return;
         }
+        _searchBoxAutoFocusSubscribed = true;
 
         searchGrid.PropertyChanged += (_, args) =>
         {
