@@ -167,6 +167,23 @@ public sealed class ParametersTabTests : IDisposable
         setup.ToggleConnectionCommand.Execute(null);
         await Host.Until(() => setup.ConnectionState == DeviceConnectionState.Connected && vm.IsDeviceOnline);
         Assert.Equal("10-0002", _host.Controller.FindDevice("10-0002")?.FactoryNumber);
+
+        // A second device that was connected before still can't take the first one's unit.
+        var other = await OpenFromFile();
+        other.SelectorViewModel.SelectedViewSelector = other.SelectorViewModel.ViewSelectors[1];
+        var otherSetup = Assert.IsType<ConnectionSetupViewModel>(other.SelectorViewModel.ActiveChildViewModel);
+        otherSetup.ToggleConnectionCommand.Execute(null);
+        await Host.Until(() => otherSetup.ConnectionState == DeviceConnectionState.MultipleFound && !otherSetup.IsConnecting);
+        otherSetup.SelectedUsbDevice = otherSetup.CurrentFoundUsbDevices.Single(d => d.FactoryNumber == "10-0001");
+        otherSetup.ToggleConnectionCommand.Execute(null);
+        Assert.Equal(DeviceConnectionState.Connected, otherSetup.ConnectionState);
+        otherSetup.ToggleConnectionCommand.Execute(null);
+        otherSetup.IsTcpMode = true;
+        otherSetup.IpAddressInput = "127.0.0.11";
+        otherSetup.ToggleConnectionCommand.Execute(null);
+        await Host.Until(() => !otherSetup.IsConnecting);
+        Assert.Equal(DeviceConnectionState.Idle, otherSetup.ConnectionState);
+        Assert.NotNull(_host.Controller.FindDevice("10-0001"));
     }
 
     [AvaloniaFact]
@@ -174,8 +191,14 @@ public sealed class ParametersTabTests : IDisposable
     {
         var vm = await OpenConnected("127.0.0.11");
 
+        // Values read while a search hides the parameters reach them all the same.
+        vm.SearchText = "нет такого";
+        await Host.Until(() => vm.IsSearchResultEmpty);
         vm.ReadValuesCommand.Execute(null);
-        await Host.Until(() => Node(vm, "Уставка").DeviceValue as string == "25.0" && !vm.IsProgressBarVisible);
+        await Host.Until(() => !vm.IsProgressBarVisible);
+        vm.SearchText = string.Empty;
+        await Host.Until(() => vm.TreeSource.Items.Any());
+        Assert.Equal("25.0", Node(vm, "Уставка").DeviceValue);
 
         vm.TogglePollingCommand.Execute(null);
         await Host.Until(() => Node(vm, "Наработка").DeviceValue is string);

@@ -21,6 +21,7 @@ public class ValidationViewModelTests
         var vm = new PortViewModel();
         var raised = new List<string?>();
         vm.PropertyChanged += (_, e) => raised.Add(e.PropertyName);
+        vm.ErrorsChanged += (_, e) => raised.Add("ErrorsChanged:" + e.PropertyName);
 
         vm.Validate(new ParameterValidationResult(false, "Неверный порт", "От 1 до 65535"));
 
@@ -29,6 +30,8 @@ public class ValidationViewModelTests
         var tip = Assert.IsType<ErrorToolTip>(vm.PortErrorTooltip);
         Assert.Equal(("Неверный порт", "От 1 до 65535"), (tip.Title, tip.ErrorMessage));
         Assert.Contains("PortErrorTooltip", raised);
+        Assert.Contains("ErrorsChanged:PortInput", raised);
+        Assert.Contains("HasErrors", raised);
 
         vm.Validate(new ParameterValidationResult(true));
 

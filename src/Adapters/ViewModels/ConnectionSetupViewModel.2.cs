@@ -527,6 +527,12 @@ namespace ConfigurationEditor.Infrastructure.Adapters.ViewModels
                         throw new ArgumentOutOfRangeException();
                 }
             }
+            catch (Exception ex)
+            {
+                // A search or read that throws ends the attempt, as one that finds nothing does.
+                ConnectionState = DeviceConnectionState.Disconnected;
+                await _errorChannel.Send(ex);
+            }
             finally
             {
                 IsConnecting = false;
@@ -587,14 +593,14 @@ namespace ConfigurationEditor.Infrastructure.Adapters.ViewModels
                 return new Tuple<FoundDeviceStatus, string>(FoundDeviceStatus.NotFound, string.Empty);
 
             // A match on factory number means some device in the project already uses this unit.
-            // If the comparison passes but this device is not yet ready, the unit belongs to that
-            // other device and is reported as AlreadyAdded with its name. A failed comparison is
-            // reported as the mismatch itself.
+            // If the comparison passes but that device is another one, the unit belongs to it and
+            // is reported as AlreadyAdded with its name. A failed comparison is reported as the
+            // mismatch itself.
             var anotherDevice = _controller.FindDevice(deviceInfo.FactoryNumber);
             if (anotherDevice != null)
             {
                 var foundInfo = CompareDeviceInfo(device, deviceInfo);
-                if (foundInfo.Item1 == FoundDeviceStatus.Ok && !device.IsReady)
+                if (foundInfo.Item1 == FoundDeviceStatus.Ok && anotherDevice != device)
                     return new Tuple<FoundDeviceStatus, string>(FoundDeviceStatus.AlreadyAdded, anotherDevice.Name);
 
                 return foundInfo;

@@ -521,6 +521,12 @@ namespace ConfigurationEditor.Infrastructure.Adapters.ViewModels
 
                 EstablishConnection(deviceInfo);
             }
+            catch (Exception ex)
+            {
+                // A search or read that throws ends the attempt, as one that finds nothing does.
+                ConnectionState = DeviceConnectionState.Idle;
+                await _errorChannel.Send(ex);
+            }
             finally
             {
                 // Runs on every exit, including the MultipleFound return and exceptions, so the
@@ -656,9 +662,9 @@ namespace ConfigurationEditor.Infrastructure.Adapters.ViewModels
             if (deviceWithThisFactoryNumber != null)
             {
                 var comparisonResult = CompareDeviceInfo(device, deviceInfo);
-                // A match on every field is still rejected as AlreadyAdded when this device is not
-                // ready; any mismatch is reported as it stands.
-                if (comparisonResult.Item1 == FoundDeviceStatus.Ok && !device.IsReady)
+                // A match on every field is still rejected as AlreadyAdded when another device
+                // holds the unit; any mismatch is reported as it stands.
+                if (comparisonResult.Item1 == FoundDeviceStatus.Ok && deviceWithThisFactoryNumber != device)
                     return new Tuple<FoundDeviceStatus, string>(FoundDeviceStatus.AlreadyAdded, deviceWithThisFactoryNumber.Name);
                 return comparisonResult;
             }

@@ -634,6 +634,7 @@ internal partial class DeviceConfigViewModel : EditorViewModelBase<DeviceAggrega
 
             if (result == OperationResult.Failed)
             {
+                IsPollingActive = false;
                 await _errorChannel.Send(new InvalidOperationException(Resources.OperationPollingStartFailedMessage));
             }
         }
@@ -643,6 +644,7 @@ internal partial class DeviceConfigViewModel : EditorViewModelBase<DeviceAggrega
 
             if (result == OperationResult.Failed)
             {
+                IsPollingActive = true;
                 await _errorChannel.Send(new InvalidOperationException(Resources.OperationPollingStopFailedMessage));
             }
         }
@@ -661,7 +663,7 @@ internal partial class DeviceConfigViewModel : EditorViewModelBase<DeviceAggrega
             _currentOperationCts?.Cancel();
             _currentOperationCts?.Dispose();
             // Nulling the field tells the first Read call, still awaiting, that it was cancelled;
-            // its finally then finds null and has nothing left to dispose.
+            // its finally then finds the field no longer holds its source and leaves it alone.
             _currentOperationCts = null;
 
             return;
@@ -670,6 +672,7 @@ internal partial class DeviceConfigViewModel : EditorViewModelBase<DeviceAggrega
         StartOperation(DeviceOperation.Read, Resources.ProgressBarTitleReadValues);
 
         _currentOperationCts = new CancellationTokenSource();
+        CancellationTokenSource operationCts = _currentOperationCts;
 
         try
         {
@@ -690,8 +693,12 @@ internal partial class DeviceConfigViewModel : EditorViewModelBase<DeviceAggrega
         }
         finally
         {
-            _currentOperationCts?.Dispose();
-            _currentOperationCts = null;
+            // A read started after this one was cancelled keeps its own source.
+            if (_currentOperationCts == operationCts)
+            {
+                _currentOperationCts?.Dispose();
+                _currentOperationCts = null;
+            }
         }
     }
 
@@ -888,9 +895,9 @@ internal partial class DeviceConfigViewModel : EditorViewModelBase<DeviceAggrega
 
             _notificationService.ShowSuccess(NotificationResources.FactoryResetCompleted);
         }
-        catch (Exception)
+        catch (Exception ex)
         {
-            return;
+            await _errorChannel.Send(ex);
         }
         finally
         {
@@ -1012,9 +1019,9 @@ internal partial class DeviceConfigViewModel : EditorViewModelBase<DeviceAggrega
     {
         Dictionary<string, Parameter> parameterLookup = BuildParameterLookup(parameters);
 
-        // Only the roots currently in _rootNodes are walked, and below them only Children, so a
-        // filtered search limits which nodes get new device values.
-        foreach (CatalogueNode rootNode in _rootNodes)
+        // Every root is walked, and below them AllChildren, so nodes hidden by search get new
+        // device values too.
+        foreach (CatalogueNode rootNode in _allRootNodes)
         {
             UpdateNodeRecursively(rootNode, parameterLookup);
         }
@@ -1134,9 +1141,10 @@ internal partial class DeviceConfigViewModel : EditorViewModelBase<DeviceAggrega
             }
         }
 
-        if (node.Children != null && node.Children.Count > 0)
+        IEnumerable<ParameterNode> children = node is CatalogueNode cat ? cat.AllChildren : node.Children;
+        if (children != null && children.Any())
         {
-            foreach (ParameterNode child in node.Children)
+            foreach (ParameterNode child in children)
             {
                 UpdateNodeRecursively(child, parameterLookup);
             }

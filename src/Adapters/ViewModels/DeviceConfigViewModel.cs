@@ -560,6 +560,7 @@ internal partial class DeviceConfigViewModel : EditorViewModelBase<DeviceAggrega
         // The token is captured in a local so that the background task checks the token of its own
         // timer even after the field is replaced or cleared.
         _configLoadRetryCts = new CancellationTokenSource();
+        var retryCts = _configLoadRetryCts;
         var retryToken = _configLoadRetryCts.Token;
 
         _ = Task.Run(async () =>
@@ -591,7 +592,8 @@ internal partial class DeviceConfigViewModel : EditorViewModelBase<DeviceAggrega
             }
             finally
             {
-                if (retryToken.IsCancellationRequested)
+                // A newer retry armed meanwhile keeps its own source.
+                if (retryToken.IsCancellationRequested && _configLoadRetryCts == retryCts)
                 {
                     _configLoadRetryCts?.Dispose();
                     _configLoadRetryCts = null;
@@ -872,13 +874,14 @@ internal partial class DeviceConfigViewModel : EditorViewModelBase<DeviceAggrega
         // once.
         IsPollingActive = !IsPollingActive;
 
+        // A call that fails sets the flag back to the state polling is really in.
         if (IsPollingActive)
         {
-            await _controller.StartPolling(ComponentId);
+            if (await _controller.StartPolling(ComponentId) == OperationResult.Failed) IsPollingActive = false;
         }
         else
         {
-            await _controller.StopPolling(ComponentId);
+            if (await _controller.StopPolling(ComponentId) == OperationResult.Failed) IsPollingActive = true;
         }
     }
 
@@ -917,6 +920,7 @@ internal partial class DeviceConfigViewModel : EditorViewModelBase<DeviceAggrega
 
         StartOperation(DeviceOperation.Read, Resources.ProgressBarTitleReadValues);
         _currentOperationCts = new CancellationTokenSource();
+        var operationCts = _currentOperationCts;
 
         try
         {
@@ -936,8 +940,12 @@ internal partial class DeviceConfigViewModel : EditorViewModelBase<DeviceAggrega
         }
         finally
         {
-            _currentOperationCts?.Dispose();
-            _currentOperationCts = null;
+            // A read started after this one was cancelled keeps its own source.
+            if (_currentOperationCts == operationCts)
+            {
+                _currentOperationCts?.Dispose();
+                _currentOperationCts = null;
+            }
         }
     }
 
@@ -1124,9 +1132,10 @@ internal partial class DeviceConfigViewModel : EditorViewModelBase<DeviceAggrega
             _controller.Save(ComponentId);
             _notificationService.ShowSuccess(NotificationResources.FactoryResetCompleted);
         }
-        catch (Exception)
+        catch (Exception ex)
         {
-            // Сброс не удался — ничего не делаем
+            // Сброс не удался — ошибка уходит в канал ошибок
+            await _errorChannel.Send(ex);
         }
         finally
         {
@@ -1270,13 +1279,13 @@ internal partial class DeviceConfigViewModel : EditorViewModelBase<DeviceAggrega
 
     /// <summary>
     /// Matches incoming parameters to nodes by address and name and copies only DeviceValue. It
-    /// starts from _rootNodes and follows Children.
+    /// starts from _allRootNodes and follows AllChildren, so nodes hidden by search are reached.
     /// </summary>
     private void UpdateDeviceValues(DeviceParameters parameters)
     {
         var parameterLookup = BuildParameterLookup(parameters);
 
-        foreach (var node in _rootNodes)
+        foreach (var node in _allRootNodes)
         {
             UpdateNodeRecursively(node, parameterLookup);
         }
@@ -1412,9 +1421,10 @@ internal partial class DeviceConfigViewModel : EditorViewModelBase<DeviceAggrega
             }
         }
 
-        if (node.Children != null && node.Children.Count > 0)
+        var children = node is CatalogueNode catalogue ? catalogue.AllChildren : node.Children;
+        if (children != null && children.Count > 0)
         {
-            foreach (var child in node.Children)
+            foreach (var child in children)
             {
                 UpdateNodeRecursively(child, parameterLookup);
             }

@@ -173,6 +173,7 @@ namespace ConfigurationEditor.Infrastructure.Adapters.ViewModels
         }
         public override bool IsValid()
         {
+            _errorMessage = null;
             if (!IsPrepared) return true;
 
             DateTime? current = ParseDateTime(_parameter.PreparedValue);
@@ -180,7 +181,9 @@ namespace ConfigurationEditor.Infrastructure.Adapters.ViewModels
             DateTime? max = ParseDateTime(_parameter.MaxValue);
 
             // A prepared value the converter cannot turn into a DateTime fails through IsInRange.
-            return IsInRange(current, min, max);
+            if (IsInRange(current, min, max)) return true;
+            _errorMessage = current == null ? ValidationMessages.InvalidFormat : string.Format(ValidationMessages.OutOfRange, Range);
+            return false;
         }
         private static DateTime? ParseDateTime(object raw) =>
             DeviceDateTimeConverter.Instance.Convert(
@@ -211,13 +214,16 @@ namespace ConfigurationEditor.Infrastructure.Adapters.ViewModels
 
         public override bool IsValid()
         {
+            _errorMessage = null;
             if (!IsPrepared) return true;
 
             DateTime? current = ParseDate(_parameter.PreparedValue);
             DateTime? min     = ParseDate(_parameter.MinValue);
             DateTime? max     = ParseDate(_parameter.MaxValue);
 
-            return IsInRange(current, min, max);
+            if (IsInRange(current, min, max)) return true;
+            _errorMessage = current == null ? ValidationMessages.InvalidFormat : string.Format(ValidationMessages.OutOfRange, Range);
+            return false;
         }
         private static DateTime? ParseDate(object raw)
         {
@@ -254,13 +260,16 @@ namespace ConfigurationEditor.Infrastructure.Adapters.ViewModels
 
         public override bool IsValid()
         {
+            _errorMessage = null;
             if (!IsPrepared) return true;
 
             TimeSpan? current = ParseTimeSpan(_parameter.PreparedValue);
             TimeSpan? min = ParseTimeSpan(_parameter.MinValue);
             TimeSpan? max = ParseTimeSpan(_parameter.MaxValue);
 
-            return IsInRange(current, min, max);
+            if (IsInRange(current, min, max)) return true;
+            _errorMessage = current == null ? ValidationMessages.InvalidFormat : string.Format(ValidationMessages.OutOfRange, Range);
+            return false;
         }
         private static TimeSpan? ParseTimeSpan(object raw) =>
             DeviceTimeSpanConverter.Instance.Convert(

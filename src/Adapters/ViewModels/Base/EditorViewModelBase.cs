@@ -54,6 +54,7 @@ namespace ConfigurationEditor.Infrastructure.Adapters.ViewModels.Base
             _model = model;
             // The snapshot is taken from the model just loaded, so a freshly loaded editor counts
             // as unmodified until the model diverges from it.
+            _snapshot?.Dispose();
             _snapshot = (TModel)model.GetSnapshot();
 
             OnModelLoaded();
@@ -64,6 +65,7 @@ namespace ConfigurationEditor.Infrastructure.Adapters.ViewModels.Base
             ArgumentNullException.ThrowIfNull(model, nameof(model));
 
             // Called after a save, so later comparisons measure changes since that save.
+            _snapshot?.Dispose();
             _snapshot = (TModel)model.GetSnapshot();
         }
 

@@ -62,6 +62,9 @@ namespace ConfigurationEditor.Infrastructure.Adapters.ViewModels.Base
             }
 
             var nowHasErrors = HasErrors;
+            OnErrorsChanged(propertyName);
+            if (hadErrors != nowHasErrors)
+                OnPropertyChanged(nameof(HasErrors));
 
             // The tooltip property is named after the input, so "PortInput" becomes
             // "PortErrorTooltip". Every "Input" in the name is replaced.
