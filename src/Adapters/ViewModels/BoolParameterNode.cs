@@ -22,12 +22,12 @@ public class BoolParameterNode : ParameterBaseNode<BoolParameter, bool?>
    /// reflect changes in prepared and indicator states.</remarks>
    public override object PreparedValue
    {
-      get => _currentValue;
+      get => _preparedValue;
       set
       {
          // Null clears the value. Anything else goes through Convert.ToBoolean: "true"/"false" in
          // any case, or nonzero numbers as true. Other strings throw.
-         _currentValue = value == null ? null : Convert.ToBoolean(value);
+         _preparedValue = value == null ? null : Convert.ToBoolean(value);
 
          _parameter.PreparedValue = value;
 

@@ -18,7 +18,7 @@ public class CatalogueNode : ParameterNode
     private ObservableCollection<ParameterNode>? _children;
     private List<ParameterNode>? _allChildren;
 
-    public override IBrush RowBackground => _catalogueBackgronudBrush;
+    public override IBrush RowBackground => _catalogueBackgroundBrush;
 
     public override Thickness CellBorderThickness => new Thickness(0);
 

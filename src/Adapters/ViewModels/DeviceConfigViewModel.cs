@@ -344,14 +344,14 @@ internal partial class DeviceConfigViewModel : EditorViewModelBase<DeviceAggrega
 
         selection.SelectionChanged += (sender, e) =>
         {
-            var res = selection.SelectedItems?.Cast<ParameterNode>().ToList();
+            var selectedItems = selection.SelectedItems?.Cast<ParameterNode>().ToList();
 
-            if (res == null)
+            if (selectedItems == null)
             {
-                res = new();
+                selectedItems = new();
             }
 
-            _selectedItems = res;
+            _selectedItems = selectedItems;
         };
 
 
@@ -641,8 +641,7 @@ internal partial class DeviceConfigViewModel : EditorViewModelBase<DeviceAggrega
 
         try
         {
-            var loadResult = await _controller.LoadDeviceConfigAsync(ComponentId, _currentOperationCts.Token);
-            _ = loadResult.Item1;
+            await _controller.LoadDeviceConfigAsync(ComponentId, _currentOperationCts.Token);
         }
         finally
         {
@@ -813,7 +812,7 @@ internal partial class DeviceConfigViewModel : EditorViewModelBase<DeviceAggrega
     /// </summary>
     private bool AreAllExpanded(IEnumerable<ParameterNode> nodes)
     {
-        foreach (var node in nodes.Where(x => x is CatalogueNode).Cast<CatalogueNode>())
+        foreach (var node in nodes.OfType<CatalogueNode>())
         {
             if (node.IsExpandable)
             {
@@ -831,7 +830,7 @@ internal partial class DeviceConfigViewModel : EditorViewModelBase<DeviceAggrega
     /// </summary>
     private bool AreAllCollapsed(IEnumerable<ParameterNode> nodes)
     {
-        foreach (var node in nodes.Where(x => x is CatalogueNode).Cast<CatalogueNode>())
+        foreach (var node in nodes.OfType<CatalogueNode>())
         {
             if (node.IsExpandable)
             {
@@ -899,8 +898,6 @@ internal partial class DeviceConfigViewModel : EditorViewModelBase<DeviceAggrega
                CurrentActiveOperation == DeviceOperation.None;
     }
 
-    // ==================== READ / WRITE COMMANDS ====================
-
     [RelayCommand(CanExecute = nameof(CanExecuteRead), AllowConcurrentExecutions = true)]
     private async Task ReadValues()
     {
@@ -928,7 +925,7 @@ internal partial class DeviceConfigViewModel : EditorViewModelBase<DeviceAggrega
 
             // Only success is reported to the user; a cancelled or any other result ends without a
             // message.
-            switch (result.Item1)
+            switch (result.Result)
             {
                 case OperationResult.Success:
                     _notificationService.ShowSuccess(NotificationResources.DeviceParametersReadCompleted);
@@ -1035,8 +1032,7 @@ internal partial class DeviceConfigViewModel : EditorViewModelBase<DeviceAggrega
                 return;
             }
 
-            var readResult = await _controller.ReadDeviceParametersAsync(ComponentId, parameters, _currentOperationCts.Token);
-            _ = readResult.Item1;
+            await _controller.ReadDeviceParametersAsync(ComponentId, parameters, _currentOperationCts.Token);
             ResetValidPreparedValues();
             _controller.Save(ComponentId);
             _notificationService.ShowSuccess(NotificationResources.DeviceParametersWriteCompleted);
@@ -1127,8 +1123,7 @@ internal partial class DeviceConfigViewModel : EditorViewModelBase<DeviceAggrega
                 return;
             }
 
-            var readResult = await _controller.ReadDeviceParametersAsync(ComponentId, parameters);
-            _ = readResult.Item1;
+            await _controller.ReadDeviceParametersAsync(ComponentId, parameters);
             _controller.Save(ComponentId);
             _notificationService.ShowSuccess(NotificationResources.FactoryResetCompleted);
         }
@@ -1185,8 +1180,6 @@ internal partial class DeviceConfigViewModel : EditorViewModelBase<DeviceAggrega
 
         return result;
     }
-
-    // ==================== UPDATE/COLLECT VALUES ====================
 
     [RelayCommand(CanExecute = nameof(CanExecuteClearPreparedValues))]
     private void ClearPreparedValues()
@@ -1509,7 +1502,6 @@ internal partial class DeviceConfigViewModel : EditorViewModelBase<DeviceAggrega
             _rootNodes.Clear();
 
             var matchingRoots = _allRootNodes
-                .OfType<CatalogueNode>()
                 .Where(c => c.ApplySearchFilter(_searchText))
                 .ToList();
 
@@ -1535,10 +1527,7 @@ internal partial class DeviceConfigViewModel : EditorViewModelBase<DeviceAggrega
 
             foreach (var root in _allRootNodes)
             {
-                if (root is CatalogueNode c)
-                {
-                    c.ClearSearchFilter(_expandedBeforeSearch);
-                }
+                root.ClearSearchFilter(_expandedBeforeSearch);
             }
 
             foreach (var root in _allRootNodes)

@@ -15,7 +15,7 @@ public class IpAddressParameterNode : ParameterBaseNode<IpAddressParameter, stri
    {
       get
       {
-         return ((Parameter) _parameter).DesiredView;
+         return _parameter.DesiredView;
       }
    }
 

@@ -12,12 +12,12 @@ public abstract class ParameterBaseNode<TParameter, TValue> : ParameterNode
 {
    protected readonly TParameter _parameter;
 
-   protected TValue? _currentValue;
+   protected TValue? _preparedValue;
    protected TValue? _deviceValue;
 
    public override IBrush RowBackground
    {
-      get => _parameterBackgronudBrush;
+      get => _parameterBackgroundBrush;
    }
 
    protected ParameterBaseNode(TParameter parameter)
@@ -77,16 +77,16 @@ public abstract class ParameterBaseNode<TParameter, TValue> : ParameterNode
 
    public override object? PreparedValue
    {
-      get => _currentValue;
+      get => _preparedValue;
       set
       {
          if (value is TValue tValue)
          {
-            _currentValue = tValue;
+            _preparedValue = tValue;
          }
          else
          {
-            _currentValue = default(TValue);
+            _preparedValue = default(TValue);
          }
 
          _parameter.PreparedValue = value;

@@ -34,8 +34,8 @@ namespace ConfigurationEditor.Infrastructure.Adapters.ViewModels
         private readonly ObservableCollection<ParameterNode> _emptyChildren = [];
         private string _searchText = string.Empty;
 
-        protected static readonly IBrush _parameterBackgronudBrush = new SolidColorBrush(Color.Parse("#26282C"));
-        protected static readonly IBrush _catalogueBackgronudBrush = new SolidColorBrush(Color.Parse("#2E3136"));
+        protected static readonly IBrush _parameterBackgroundBrush = new SolidColorBrush(Color.Parse("#26282C"));
+        protected static readonly IBrush _catalogueBackgroundBrush = new SolidColorBrush(Color.Parse("#2E3136"));
         protected static readonly IBrush _errorBackgroundBrush = new SolidColorBrush(Color.Parse("#410C1C"));
         protected static readonly IBrush _disabledParameterTextColor = new SolidColorBrush(Color.Parse("#585E6C"));
         protected static readonly IBrush _enabledParameterTextColor = new SolidColorBrush(Color.Parse("#C7C9CE"));
@@ -96,7 +96,7 @@ namespace ConfigurationEditor.Infrastructure.Adapters.ViewModels
 
         #region Avalonia Properties
 
-        public virtual IBrush RowBackground => _catalogueBackgronudBrush;
+        public virtual IBrush RowBackground => _catalogueBackgroundBrush;
         /// <summary>
         /// Reading this runs IsValid, which in ranged subclasses also rewrites the stored error
         /// message.

@@ -294,11 +294,11 @@ namespace ConfigurationEditor.Infrastructure.Adapters.ViewModels
             // check for fix decimal places
             if (_parameter.FixPointPosition > 0)
             {
-                // Holds the index of the dot, not a count. "12.345" gives index 2 and 6 - 2 - 1 =
-                // 3 fractional digits, which is rejected when FixPointPosition is 2.
-                int fractionalDigits = input.IndexOf('.');
-                if (fractionalDigits >= 0
-                 && input.Length - fractionalDigits - 1 > _parameter.FixPointPosition)
+                // "12.345" gives dot index 2 and 6 - 2 - 1 = 3 fractional digits, which is rejected
+                // when FixPointPosition is 2.
+                int dotIndex = input.IndexOf('.');
+                if (dotIndex >= 0
+                 && input.Length - dotIndex - 1 > _parameter.FixPointPosition)
                 {
                     _errorMessage = ValidationMessages.InvalidFormat;
                     return false;
@@ -408,6 +408,5 @@ namespace ConfigurationEditor.Infrastructure.Adapters.ViewModels
 
     public class StringParameterNode(StringParameter parameter) : ParameterBaseNode<StringParameter, string>(parameter)
     {
-        // innhert methods from ParameterBaseNode<StringParameter, string>
     }
 }
