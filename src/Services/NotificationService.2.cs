@@ -48,7 +48,7 @@ namespace ConfigurationEditor.Infrastructure.Services
 
             // Only a classic desktop lifetime with a main window yields a target; otherwise no
             // manager is stored and every later call retries, dropping its notice silently.
-            var topLevel = (Avalonia.Application.Current?.ApplicationLifetime as IClassicDesktopStyleApplicationLifetime)?.MainWindow ?? (TopLevel?)null;
+            var topLevel = (Avalonia.Application.Current?.ApplicationLifetime as IClassicDesktopStyleApplicationLifetime)?.MainWindow;
             if (topLevel == null)
                 return;
 

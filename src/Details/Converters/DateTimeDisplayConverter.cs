@@ -6,7 +6,7 @@ using ConfigurationEditor.Infrastructure.Properties;
 namespace ConfigurationEditor.Infrastructure.Details.Converters;
 
     /// <summary>
-    /// Конвертер для отображения строкового DateTime (как в DailyTimeTest)
+    /// Конвертер для отображения строкового DateTime
     /// в формате "dd.MM.yyyy, HH:mm:ss".
     /// </summary>
     public sealed class DateTimeDisplayConverter : IValueConverter

@@ -3,7 +3,6 @@ using Avalonia.Data.Converters;
 
 namespace ConfigurationEditor.Infrastructure.Details.Converters;
 
-    // TimeSpan
     public sealed class DeviceTimeSpanConverter : IValueConverter
     {
         public static readonly DeviceTimeSpanConverter Instance = new();

@@ -7,7 +7,7 @@ using ConfigurationEditor.Infrastructure.Properties;
 namespace ConfigurationEditor.Infrastructure.Details.Converters;
 
     /// <summary>
-    /// Конвертер для отображения строкового TimeSpan (как в DailyTimeTest).
+    /// Конвертер для отображения строкового TimeSpan.
     /// Если дни > 0: "N дн.  HH:mm:ss"
     /// Если дни == 0: "HH:mm:ss"
     /// </summary>

@@ -12,15 +12,15 @@ public static class PluralHelper
     /// </summary>
     public static string GetPluralForm(int count, string nominativeSingular, string genitiveSingular, string genitivePlural)
     {
-        var n = Math.Abs(count) % 100;
-        var n1 = n % 10;
+        var lastTwoDigits = Math.Abs(count) % 100;
+        var lastDigit = lastTwoDigits % 10;
 
         // Numbers ending in 11 to 19 always take the genitive plural, even though their last digit
         // would pick another form.
-        if (n >= 11 && n <= 19)
+        if (lastTwoDigits >= 11 && lastTwoDigits <= 19)
             return genitivePlural;
 
-        return n1 switch
+        return lastDigit switch
         {
             1 => nominativeSingular,
             2 or 3 or 4 => genitiveSingular,

@@ -143,7 +143,7 @@ public partial class DeviceOfflineView : UserControl
             var device = vm.SelectedDevice;
             if (device?.DeviceInfo is not null)
             {
-                vm.AddDevice(vm.SelectedDevice.DeviceInfo);
+                vm.AddDevice(device.DeviceInfo);
                 e.Handled = true;
             }
         }

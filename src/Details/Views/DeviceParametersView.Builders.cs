@@ -49,7 +49,7 @@ public partial class DeviceParametersView
 
     private static object BuildTimeSpanDisplayConverter(IServiceProvider? _) => TimeSpanDisplayConverter.Instance;
 
-    private static object BuildCatalogueTemplate(IServiceProvider? _) => CreateCatalogueNameTemplate();
+    private static object BuildCatalogueTemplate(IServiceProvider? _) => CreateCatalogueEmptyCellTemplate();
 
     private static object BuildCatalogueNameTemplate(IServiceProvider? _) => CreateParameterNameTemplate();
 
@@ -75,19 +75,19 @@ public partial class DeviceParametersView
 
     private static object BuildRangeValueSelector(IServiceProvider? _) => new RangeTemplateSelector
     {
-        CatalogueTemplate = CreateCatalogueNameTemplate(),
+        CatalogueTemplate = CreateCatalogueEmptyCellTemplate(),
         TextTemplate = (IDataTemplate)BuildRangeValueTemplate(null)
     };
 
     private static object BuildFactoryValueSelector(IServiceProvider? _) => new RangeTemplateSelector
     {
-        CatalogueTemplate = CreateCatalogueNameTemplate(),
+        CatalogueTemplate = CreateCatalogueEmptyCellTemplate(),
         TextTemplate = CreateDefaultValueTemplate()
     };
 
     private static object BuildDeviceValueSelector(IServiceProvider? _) => new ParameterNodeTemplateSelector
     {
-        CatalogueTemplate = CreateCatalogueNameTemplate(),
+        CatalogueTemplate = CreateCatalogueEmptyCellTemplate(),
         DateTimeTemplate = CreateDateTimeDeviceValueTemplate(),
         TextTemplate = CreateParameterDeviceValueTemplate(),
         EnumTemplate = CreateParameterDeviceValueTemplate(),
@@ -132,7 +132,7 @@ public partial class DeviceParametersView
 
     private static object BuildPreparedValueSelector(IServiceProvider? _) => new ParameterNodeTemplateSelector
     {
-        CatalogueTemplate = CreateCatalogueNameTemplate(),
+        CatalogueTemplate = CreateCatalogueEmptyCellTemplate(),
         DateTimeTemplate = CreateDateTimeParameterTemplate(),
         TextTemplate = (IDataTemplate)BuildTextPreparedTemplate(null),
         EnumTemplate = (IDataTemplate)BuildEnumPreparedTemplate(null),
@@ -219,7 +219,7 @@ public partial class DeviceParametersView
     {
         var border = new Border
         {
-            BorderBrush = new ImmutableSolidColorBrush(0xFF3D414Bu),
+            BorderBrush = CellBorderBrush,
             BorderThickness = new Thickness(0, 0, 1, 0),
             Background = TransparentBrush
         };

@@ -172,9 +172,7 @@ public partial class DeviceParametersView : UserControl
 
     private void OnParameterCellPointerPressed(object? sender, PointerPressedEventArgs e)
     {
-        PointerPoint pp = e.GetCurrentPoint(this);
-        PointerPointProperties ppp = pp.Properties;
-        if (!ppp.IsLeftButtonPressed)
+        if (!e.GetCurrentPoint(this).Properties.IsLeftButtonPressed)
         {
             return;
         }
@@ -304,17 +302,17 @@ public partial class DeviceParametersView : UserControl
         comboBox.DropDownClosed += handler;
     }
 
-    private static void ActivateDateTimePicker(DateTimePickerControl dtpc)
+    private static void ActivateDateTimePicker(DateTimePickerControl picker)
     {
-        dtpc.IsHitTestVisible = true;
-        dtpc.Focusable = true;
-        dtpc.Open();
+        picker.IsHitTestVisible = true;
+        picker.Focusable = true;
+        picker.Open();
         EventHandler handler = null!;
         handler = (_, _) =>
         {
-            dtpc.PickerPopupClosed -= handler;
+            picker.PickerPopupClosed -= handler;
         };
-        dtpc.PickerPopupClosed += handler;
+        picker.PickerPopupClosed += handler;
     }
 
     private static void TextCell_LostFocus(object? sender, RoutedEventArgs e)
@@ -370,7 +368,6 @@ public partial class DeviceParametersView : UserControl
 
     private void SubscribeSearchBoxAutoFocus()
     {
-        // XAML name: searchGrid
         var searchGrid = this.FindControl<Grid>("searchGrid");
         if (searchGrid is null || _searchBoxAutoFocusSubscribed)
         {
@@ -394,7 +391,6 @@ public partial class DeviceParametersView : UserControl
             // pass that makes the grid visible.
             Dispatcher.UIThread.Post(() =>
             {
-                // XAML name: searchTextBox
                 var searchBox = this.FindControl<TextBox>("searchTextBox");
                 if (searchBox is null)
                 {

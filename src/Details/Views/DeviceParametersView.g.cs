@@ -20,7 +20,7 @@ namespace ConfigurationEditor.Infrastructure.Details.Views {
 
             view.Styles.Add(new Style(x => x.OfType<TextBlock>().Class("parameterValueStyle")) {
                 Setters = {
-                    new Setter(TextBlock.BackgroundProperty, new ImmutableSolidColorBrush(16777215u)),
+                    new Setter(TextBlock.BackgroundProperty, TransparentBrush),
                     new Setter(TextBlock.ForegroundProperty, new ImmutableSolidColorBrush(4291283406u)),
                     new Setter(TextBlock.PaddingProperty, new Thickness(16, 2, 16, 2)),
                     new Setter(Layoutable.MarginProperty, new Thickness(0, 0, 0, 0)),
@@ -49,13 +49,13 @@ namespace ConfigurationEditor.Infrastructure.Details.Views {
                     },
                     new Style(x => x.Nesting().Class(":disabled").Template().OfType<Border>().Name("PART_BorderElement")) {
                         Setters = {
-                            new Setter(Border.BackgroundProperty, new ImmutableSolidColorBrush(16777215u))
+                            new Setter(Border.BackgroundProperty, TransparentBrush)
                         }
                     },
                     new Style(x => x.Nesting().Class(":disabled")) {
                         Setters = {
                             new Setter(TemplatedControl.ForegroundProperty, new ImmutableSolidColorBrush(4283981420u)),
-                            new Setter(TemplatedControl.BackgroundProperty, new ImmutableSolidColorBrush(16777215u))
+                            new Setter(TemplatedControl.BackgroundProperty, TransparentBrush)
                         }
                     }
                 }
@@ -70,8 +70,8 @@ namespace ConfigurationEditor.Infrastructure.Details.Views {
 
             view.Styles.Add(new Style(x => x.OfType<ComboBox>().Class("configCombo").Class(":pointerover").Template().OfType<Border>().Name("Background")) {
                 Setters = {
-                    new Setter(Border.BackgroundProperty, new ImmutableSolidColorBrush(16777215u)),
-                    new Setter(Border.BorderBrushProperty, new ImmutableSolidColorBrush(16777215u))
+                    new Setter(Border.BackgroundProperty, TransparentBrush),
+                    new Setter(Border.BorderBrushProperty, TransparentBrush)
                 }
             });
 
@@ -86,7 +86,7 @@ namespace ConfigurationEditor.Infrastructure.Details.Views {
 
             view.Styles.Add(new Style(x => x.OfType<ComboBox>().Class("configCombo").Class(":disabled").Template().OfType<Border>().Name("Background")) {
                 Setters = {
-                    new Setter(Border.BackgroundProperty, new ImmutableSolidColorBrush(16777215u)),
+                    new Setter(Border.BackgroundProperty, TransparentBrush),
                     new Setter(TextBlock.ForegroundProperty, new ImmutableSolidColorBrush(4291283406u)),
                     new Setter(Border.BorderThicknessProperty, new Thickness(0, 0, 0, 0))
                 }
@@ -115,14 +115,14 @@ namespace ConfigurationEditor.Infrastructure.Details.Views {
                 Setters = {
                     new Setter(Layoutable.WidthProperty, 32.0),
                     new Setter(Layoutable.HeightProperty, 32.0),
-                    new Setter(TemplatedControl.BackgroundProperty, new ImmutableSolidColorBrush(16777215u)),
+                    new Setter(TemplatedControl.BackgroundProperty, TransparentBrush),
                     new Setter(TemplatedControl.BorderThicknessProperty, new Thickness(0, 0, 0, 0))
                 }
             });
 
             view.Styles.Add(new Style(x => x.OfType<Button>().Class("toolbar-button").Class(":disabled").Template().OfType<ContentPresenter>()) {
                 Setters = {
-                    new Setter(ContentPresenter.BackgroundProperty, new ImmutableSolidColorBrush(16777215u))
+                    new Setter(ContentPresenter.BackgroundProperty, TransparentBrush)
                 }
             });
 
@@ -407,7 +407,7 @@ namespace ConfigurationEditor.Infrastructure.Details.Views {
             clearSearchButton.Height = 20.0;
             clearSearchButton.Margin = new Thickness(0, 0, 4, 0);
             clearSearchButton.Padding = new Thickness(0, 0, 0, 0);
-            clearSearchButton.Background = new ImmutableSolidColorBrush(16777215u);
+            clearSearchButton.Background = TransparentBrush;
             clearSearchButton.BorderThickness = new Thickness(0, 0, 0, 0);
             clearSearchButton.Bind(Visual.IsVisibleProperty, new Binding("ViewModel.SearchText.Length"));
             clearSearchButton.Bind(Button.CommandProperty, new Binding("ViewModel.ClearSearchCommand"));
@@ -425,7 +425,7 @@ namespace ConfigurationEditor.Infrastructure.Details.Views {
             var searchButton = new Button {
                 Width = 32.0,
                 Height = 32.0,
-                Background = new ImmutableSolidColorBrush(16777215u),
+                Background = TransparentBrush,
                 BorderThickness = new Thickness(0, 0, 0, 0),
                 CornerRadius = new CornerRadius(4, 4, 4, 4)
             };
@@ -439,7 +439,7 @@ namespace ConfigurationEditor.Infrastructure.Details.Views {
                 Width = 32.0,
                 Height = 32.0,
                 Margin = new Thickness(4, 0, 0, 0),
-                Background = new ImmutableSolidColorBrush(16777215u),
+                Background = TransparentBrush,
                 BorderThickness = new Thickness(0, 0, 0, 0),
                 CornerRadius = new CornerRadius(4, 4, 4, 4)
             };
@@ -453,7 +453,7 @@ namespace ConfigurationEditor.Infrastructure.Details.Views {
                 Width = 32.0,
                 Height = 32.0,
                 Margin = new Thickness(4, 0, 0, 0),
-                Background = new ImmutableSolidColorBrush(16777215u),
+                Background = TransparentBrush,
                 BorderThickness = new Thickness(0, 0, 0, 0),
                 CornerRadius = new CornerRadius(4, 4, 4, 4)
             };
@@ -544,7 +544,7 @@ namespace ConfigurationEditor.Infrastructure.Details.Views {
             parametersTreeDataGrid.Styles.Add(new Style(x => x.OfType<TreeDataGridRow>()) {
                 Setters = {
                     new Setter(Layoutable.HeightProperty, 28.0),
-                    new Setter(TemplatedControl.BorderBrushProperty, new ImmutableSolidColorBrush(4282204491u)),
+                    new Setter(TemplatedControl.BorderBrushProperty, CellBorderBrush),
                     new Setter(TemplatedControl.BorderThicknessProperty, new Thickness(0, 0, 0, 1)),
                     new Setter(TemplatedControl.BackgroundProperty, new Binding("RowBackground")),
                     new Setter(Control.ContextMenuProperty, parameterContextMenu)

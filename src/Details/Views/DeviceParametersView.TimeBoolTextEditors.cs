@@ -15,9 +15,9 @@ namespace ConfigurationEditor.Infrastructure.Details.Views;
 
 public partial class DeviceParametersView : UserControl
 {
-    private partial class XamlClosure_8
+    private partial class PreparedEditorBuilders
     {
-        public static object Build_42(IServiceProvider c)
+        public static object BuildTimeEditorCell(IServiceProvider serviceProvider)
         {
             var picker = new DateTimePickerControl
             {
@@ -33,7 +33,7 @@ public partial class DeviceParametersView : UserControl
             // rebuilt.
             picker.Bind(DateTimePickerControl.SelectedTimeSpanProperty, new Binding("PreparedValue")
             {
-                Converter = (IValueConverter)new StaticResourceExtension("DeviceTimeSpanConverter").ProvideValue(c),
+                Converter = (IValueConverter)new StaticResourceExtension("DeviceTimeSpanConverter").ProvideValue(serviceProvider),
                 Mode = BindingMode.OneTime
             });
 
@@ -47,14 +47,14 @@ public partial class DeviceParametersView : UserControl
             };
         }
 
-        public static object Build_43(IServiceProvider c)
+        public static object BuildBoolEditorTemplate(IServiceProvider serviceProvider)
         {
             // The final true asks Avalonia to reuse built controls for other BoolParameterNode
             // items, so the OneTime bindings are the only state a recycled cell keeps.
-            return new FuncDataTemplate<BoolParameterNode>((_, _) => (Control)Build_44(c), true);
+            return new FuncDataTemplate<BoolParameterNode>((_, _) => (Control)BuildBoolEditorCell(serviceProvider), true);
         }
 
-        public static object Build_44(IServiceProvider c)
+        public static object BuildBoolEditorCell(IServiceProvider serviceProvider)
         {
             var combo = new ComboBox();
             combo.Classes.Add("configCombo");
@@ -82,7 +82,7 @@ public partial class DeviceParametersView : UserControl
             // false leaves no item selected.
             combo.Items.Add(true);
             combo.Items.Add(false);
-            combo.ItemTemplate = new FuncDataTemplate(_ => true, (_, _) => (Control)Build_45(c), true);
+            combo.ItemTemplate = new FuncDataTemplate(_ => true, (_, _) => (Control)BuildBoolOptionText(serviceProvider), true);
             // Hides the combo template's Viewbox while the combo is disabled, which happens when
             // IsEditable is false.
             combo.Styles.Add(new Style(x => x.OfType<ComboBox>().Class(":disabled").Template().OfType<Viewbox>())
@@ -133,7 +133,7 @@ public partial class DeviceParametersView : UserControl
             };
         }
 
-        public static object Build_45(IServiceProvider c)
+        public static object BuildBoolOptionText(IServiceProvider serviceProvider)
         {
             var text = new TextBlock();
             text.Bind(TextBlock.TextProperty, new Binding());
@@ -143,9 +143,9 @@ public partial class DeviceParametersView : UserControl
             return text;
         }
 
-        public static object Build_46(IServiceProvider c)
+        public static object BuildTextEditorTemplate(IServiceProvider serviceProvider)
         {
-            return new FuncDataTemplate<ParameterNode>((_, _) => (Control)Build_47(c), true);
+            return new FuncDataTemplate<ParameterNode>((_, _) => (Control)BuildTextEditorCell(serviceProvider), true);
         }
     }
 }

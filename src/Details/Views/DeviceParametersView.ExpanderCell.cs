@@ -14,9 +14,6 @@ namespace ConfigurationEditor.Infrastructure.Details.Views
     using Avalonia.Media.Immutable;
     using Avalonia.Media.Transformation;
     using Avalonia.Styling;
-    // =============================================================
-    // ===                     Partial View                      ===
-    // =============================================================
     public partial class DeviceParametersView : UserControl
     {
         /// <summary>
@@ -152,7 +149,7 @@ namespace ConfigurationEditor.Infrastructure.Details.Views
             var root = new Border();
             // A fully transparent, non-null background lets the whole 20x20 area take pointer
             // input, not just the thin icon path.
-            root.SetValue(Border.BackgroundProperty, new ImmutableSolidColorBrush(0x00FFFFFFu), BindingPriority.Template);
+            root.SetValue(Border.BackgroundProperty, TransparentBrush, BindingPriority.Template);
             root.SetValue(Layoutable.HorizontalAlignmentProperty, HorizontalAlignment.Stretch, BindingPriority.Template);
             root.SetValue(Layoutable.VerticalAlignmentProperty, VerticalAlignment.Stretch, BindingPriority.Template);
 

@@ -14,7 +14,7 @@ namespace ConfigurationEditor.Infrastructure.Details.Views
 {
     public partial class DeviceParametersView : UserControl
     {
-        private INotifyCollectionChanged? _sub;
+        private INotifyCollectionChanged? _observedCollection;
 
         public DeviceParametersView()
         {
@@ -28,9 +28,9 @@ namespace ConfigurationEditor.Infrastructure.Details.Views
             // Unhook before the DataContext changes, while the grid still yields the old nodes.
             DetachVisibleProps();
 
-            if (_sub != null)
-                _sub.CollectionChanged -= Root_CollectionChanged;
-            _sub = null;
+            if (_observedCollection != null)
+                _observedCollection.CollectionChanged -= Root_CollectionChanged;
+            _observedCollection = null;
         }
 
         protected override void OnDataContextEndUpdate()
@@ -38,25 +38,23 @@ namespace ConfigurationEditor.Infrastructure.Details.Views
             base.OnDataContextEndUpdate();
             RefreshVisibleProps();
 
-            if (DataContext is INotifyCollectionChanged incc)
+            if (DataContext is INotifyCollectionChanged collection)
             {
-                _sub = incc;
-                _sub.CollectionChanged += Root_CollectionChanged;
+                _observedCollection = collection;
+                _observedCollection.CollectionChanged += Root_CollectionChanged;
             }
         }
 
         protected override void OnUnloaded(RoutedEventArgs e)
         {
             DetachVisibleProps();
-            if (_sub != null)
-                _sub.CollectionChanged -= Root_CollectionChanged;
-            _sub = null;
+            if (_observedCollection != null)
+                _observedCollection.CollectionChanged -= Root_CollectionChanged;
+            _observedCollection = null;
             base.OnUnloaded(e);
         }
 
         private void Root_CollectionChanged(object? s, NotifyCollectionChangedEventArgs e) => RefreshVisibleProps();
-
-        // ===== helpers =====
 
         private void DetachVisibleProps()
         {
@@ -77,7 +75,7 @@ namespace ConfigurationEditor.Infrastructure.Details.Views
         private IEnumerable<ParameterNode> VisibleParameters(DataGridRowEventArgs? e = null)
         {
             // With row arguments, only that row's node is yielded.
-            if (e?.Row.DataContext is ParameterNode one) { yield return one; yield break; }
+            if (e?.Row.DataContext is ParameterNode rowNode) { yield return rowNode; yield break; }
 
             // ItemsSource wins; the grid's DataContext is used only when ItemsSource is null.
             IEnumerable? src =

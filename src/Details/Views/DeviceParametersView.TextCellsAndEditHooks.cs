@@ -34,7 +34,7 @@ public partial class DeviceParametersView : UserControl
         comboBox.DropDownClosed += handler;
     }
 
-    private static void EndDateTimeEditOnClose(DateTimePickerControl dtpc)
+    private static void EndDateTimeEditOnClose(DateTimePickerControl picker)
     {
         EventHandler? handler = null;
         // The handler is declared before it is assigned so the lambda can unsubscribe itself,
@@ -43,16 +43,16 @@ public partial class DeviceParametersView : UserControl
         {
             // The picker stops taking focus and clicks once closed, so input goes back to the grid
             // instead of reopening the editor.
-            dtpc.Focusable = false;
-            dtpc.IsHitTestVisible = false;
-            dtpc.PickerPopupClosed -= handler;
-            dtpc.TriggerButton.BorderBrush = null;
-            dtpc.TriggerButton.Background = Brushes.Transparent;
+            picker.Focusable = false;
+            picker.IsHitTestVisible = false;
+            picker.PickerPopupClosed -= handler;
+            picker.TriggerButton.BorderBrush = null;
+            picker.TriggerButton.Background = Brushes.Transparent;
             // Focusing the owning cell returns keyboard navigation to the tree grid; if the picker
             // is no longer inside a cell, nothing is focused.
-            dtpc.FindAncestorOfType<TreeDataGridCell>()?.Focus();
+            picker.FindAncestorOfType<TreeDataGridCell>()?.Focus();
         };
-        dtpc.PickerPopupClosed += handler;
+        picker.PickerPopupClosed += handler;
     }
 
     private void FocusSearchBoxWhenShown(Grid searchGrid)
@@ -92,16 +92,16 @@ public partial class DeviceParametersView : UserControl
     private static ControlTheme CreateToolTipTheme()
     {
         var theme = new ControlTheme(typeof(ToolTip));
-        // The 0x00 alpha byte makes this white fully transparent, so the tooltip adds no chrome
-        // around its content.
-        theme.Setters.Add(new Setter(TemplatedControl.BackgroundProperty, new ImmutableSolidColorBrush(0x00FFFFFFu)));
-        theme.Setters.Add(new Setter(TemplatedControl.BorderBrushProperty, new ImmutableSolidColorBrush(0x00FFFFFFu)));
+        // A fully transparent background and border, so the tooltip adds no chrome around its
+        // content.
+        theme.Setters.Add(new Setter(TemplatedControl.BackgroundProperty, TransparentBrush));
+        theme.Setters.Add(new Setter(TemplatedControl.BorderBrushProperty, TransparentBrush));
         theme.Setters.Add(new Setter(TemplatedControl.BorderThicknessProperty, new Thickness(0)));
         theme.Setters.Add(new Setter(TemplatedControl.PaddingProperty, new Thickness(0)));
         theme.Setters.Add(new Setter(TemplatedControl.TemplateProperty, new FuncControlTemplate((_, _) => new ContentPresenter
         {
-            Background = new ImmutableSolidColorBrush(0x00FFFFFFu),
-            BorderBrush = new ImmutableSolidColorBrush(0x00FFFFFFu),
+            Background = TransparentBrush,
+            BorderBrush = TransparentBrush,
             BorderThickness = new Thickness(0),
             [!ContentPresenter.ContentProperty] = new TemplateBinding(ContentControl.ContentProperty),
             Padding = new Thickness(0)
@@ -124,11 +124,11 @@ public partial class DeviceParametersView : UserControl
         };
     }
 
-    private static FuncDataTemplate<CatalogueNode> CreateCatalogueNameTemplate()
+    private static FuncDataTemplate<CatalogueNode> CreateCatalogueEmptyCellTemplate()
     {
         return new FuncDataTemplate<CatalogueNode>((_, _) => new Border
         {
-            BorderBrush = new ImmutableSolidColorBrush(0xFF3D414Bu),
+            BorderBrush = CellBorderBrush,
             [!Border.BorderThicknessProperty] = new Binding("CellBorderThickness"),
             Child = new TextBlock
             {
@@ -142,7 +142,7 @@ public partial class DeviceParametersView : UserControl
     {
         return new FuncDataTemplate<ParameterNode>((_, _) => new Border
         {
-            BorderBrush = new ImmutableSolidColorBrush(0xFF3D414Bu),
+            BorderBrush = CellBorderBrush,
             [!Border.BorderThicknessProperty] = new Binding("CellBorderThickness"),
             Child = new TextBlock
             {
@@ -167,7 +167,7 @@ public partial class DeviceParametersView : UserControl
             };
             // The cell's data context is the ParameterNode. The online flag lives on the grid's
             // data context, so the binding walks up to the TreeDataGrid.
-            valueText[!TextBlock.ForegroundProperty] = new Binding("DataContext.Context.IsDeviceOnline")
+            valueText[!TextBlock.ForegroundProperty] = new Binding(DeviceOnlinePath)
             {
                 RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(TreeDataGrid) },
                 Converter = OnlineParameterColorConverter.Instance
@@ -175,7 +175,7 @@ public partial class DeviceParametersView : UserControl
 
             return new Border
             {
-                BorderBrush = new ImmutableSolidColorBrush(0xFF3D414Bu),
+                BorderBrush = CellBorderBrush,
                 [!Border.BorderThicknessProperty] = new Binding("CellBorderThickness"),
                 Child = valueText
             };
