@@ -70,14 +70,14 @@ namespace ConfigurationEditor.Infrastructure.Adapters;
                                            as DeviceAggregate ?? throw new InvalidOperationException(
                                                string.Format(ComponentNotFound, command.CorrelationId));
 
-                var factoryValue = aggregate.GetFactoryName();
+                var factoryName = aggregate.GetFactoryName();
 
 
                 var result = new OpenDeviceFromFileResult
                 {
                     CorrelationId = command.CorrelationId,
                     DeviceName = aggregate.InstanceName,
-                    FactoryName = factoryValue
+                    FactoryName = factoryName
                 };
 
                 await command.Header.ResultChannel.Send(result);
@@ -122,7 +122,7 @@ namespace ConfigurationEditor.Infrastructure.Adapters;
 
         internal async Task HandleGetTagMapQuery(GetTagMapQuery command)
         {
-            var executionResult = ExecutGetTagMapQuery(command);
+            var executionResult = ExecuteGetTagMapQuery(command);
 
             // The controller's string is wrapped in a TagMap inside the response.
             await command.Header.ResultChannel.Send(new GetTagMapResponse(new TagMap(executionResult)));
@@ -153,7 +153,7 @@ namespace ConfigurationEditor.Infrastructure.Adapters;
 
         protected internal virtual void ExecuteSave(SaveDeviceCommand command) => _controller.Save(command.CorrelationId);
 
-        protected internal virtual string ExecutGetTagMapQuery(GetTagMapQuery command)
+        protected internal virtual string ExecuteGetTagMapQuery(GetTagMapQuery command)
             => _controller.GetTagMapQuery(command.CorrelationId);
 
         protected internal virtual void ExecuteRemove(RemoveDeviceCommand command)

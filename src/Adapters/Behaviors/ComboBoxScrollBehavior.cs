@@ -89,13 +89,12 @@ public static class ComboBoxScrollBehavior
         // An open drop-down keeps the wheel event so that its own list can scroll.
         if (sender is not ComboBox cb || cb.IsDropDownOpen) return;
 
-        var wasHandled = !e.Handled;
+        var arrivedUnhandled = !e.Handled;
         e.Handled = true;
 
-        // wasHandled is true only when the event arrived unhandled. Only such events with a
-        // nonzero vertical delta are forwarded, but every event is marked handled so the ComboBox
-        // does not change its selection.
-        if (!wasHandled || e.Delta.Y == 0) return;
+        // Only events that arrived unhandled with a nonzero vertical delta are forwarded, but every
+        // event is marked handled so the ComboBox does not change its selection.
+        if (!arrivedUnhandled || e.Delta.Y == 0) return;
 
         var scp = FindScrollTarget(cb);
         if (scp == null)

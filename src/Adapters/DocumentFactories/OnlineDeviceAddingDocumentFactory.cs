@@ -33,8 +33,6 @@ internal class OnlineDeviceAddingDocumentFactory : IDocumentFactoryV2
     /// <inheritdoc/>
     public Task<TabDocument> CreateDocument(Guid componentUId)
     {
-        _presenters.TryGetValue(componentUId, out var presenter);
-
         // Получаем ViewModelFactory из PresenterManager
         var viewModelFactory = _presenterManager.ViewModelFactory;
 
@@ -44,7 +42,7 @@ internal class OnlineDeviceAddingDocumentFactory : IDocumentFactoryV2
             throw new InvalidOperationException("ViewModelFactory is null in PresenterManager. This indicates that IViewModelFactory was not properly registered in DI container.");
         }
 
-        presenter = new(componentUId, viewModelFactory);
+        var presenter = new MainPresenter(componentUId, viewModelFactory);
         // Every call builds a new presenter and stores it under the id, replacing any presenter
         // kept from an earlier call.
         _presenters[componentUId] = presenter;

@@ -37,7 +37,7 @@ internal abstract class PresenterBase<TModel, TViewModel, TController> : TabDocu
         // Controller events carry only a component id, so each handler first compares it with
         // UniqueId and ignores every other component.
         _controller.ComponentSaved += OnComponentSaved;
-        _controller. ComponentRenamed += OnComponentRenamed;
+        _controller.ComponentRenamed += OnComponentRenamed;
         _controller.ComponentLoaded += OnComponentLoaded;
         _viewModel.PropertyChanged += OnViewModelPropertyChanged;
 

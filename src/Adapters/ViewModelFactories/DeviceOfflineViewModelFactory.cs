@@ -44,11 +44,9 @@ internal class DeviceOfflineViewModelFactory
     /// <returns>Новый экземпляр ViewModel устройства.</returns>
     public DeviceOfflineViewModel CreateViewModel()
     {
-        var viewModel = new DeviceOfflineViewModel(
+        return new DeviceOfflineViewModel(
             _controller,
             _offlineService,
             _errorChannel);
-
-        return viewModel;
     }
 }

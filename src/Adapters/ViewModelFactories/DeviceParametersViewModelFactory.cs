@@ -48,12 +48,10 @@ internal class DeviceParametersViewModelFactory : ViewModelFactoryBase<DeviceAgg
     {
         // Each call returns a new instance that is not yet loaded, while the injected dependencies
         // are shared by every view model this factory makes.
-        var viewModel = new DeviceConfigViewModel(
+        return new DeviceConfigViewModel(
             _controller,
             _validationService,
             _notificationService,
             _errorChannel);
-
-        return viewModel;
     }
 }

@@ -188,11 +188,11 @@ internal partial class AssignIpAddressViewModel : ValidationViewModel, IDisposab
         // project; newly added devices produce no message.
         if (result.AlreadyExisted.Count > 0)
         {
-            foreach (var name in result.AlreadyExisted)
+            foreach (var device in result.AlreadyExisted)
             {
                 _notificationService.ShowError(
                     NotificationResources.DeviceAlreadyAddedTitle,
-                    string.Format(NotificationResources.DeviceAlreadyAdded, name.Name)
+                    string.Format(NotificationResources.DeviceAlreadyAdded, device.Name)
                 );
             }
         }

@@ -119,14 +119,14 @@ namespace ConfigurationEditor.Infrastructure.Adapters.ViewModels
         {
             // No state is derived when the controller has no service for this id; the handler
             // below is subscribed either way.
-            var device = _controller.GetDeviceService(_componentUId);
-            if (device != null)
+            var deviceService = _controller.GetDeviceService(_componentUId);
+            if (deviceService != null)
             {
                 // A device that is pinging and Ready counts as Connected, an Updating device
                 // counts as Error, and anything else counts as Idle; for example, PingActive false
                 // with Ready gives Idle.
-                ConnectionState = device.PingActive && device.OnlineStatus == DeviceOnlineStatus.Ready ? DeviceConnectionState.Connected :
-                    device.OnlineStatus == DeviceOnlineStatus.Updating ? DeviceConnectionState.Error : DeviceConnectionState.Idle;
+                ConnectionState = deviceService.PingActive && deviceService.OnlineStatus == DeviceOnlineStatus.Ready ? DeviceConnectionState.Connected :
+                    deviceService.OnlineStatus == DeviceOnlineStatus.Updating ? DeviceConnectionState.Error : DeviceConnectionState.Idle;
                 if (ConnectionState == DeviceConnectionState.Connected) ShowDeviceInfo();
             }
 
@@ -583,30 +583,30 @@ namespace ConfigurationEditor.Infrastructure.Adapters.ViewModels
                     _controller.Save(_componentUId);
                     _controller.ConnectToDevice(_componentUId);
                     ShowDeviceInfo(device);
-                    _notificationService.ShowSuccess(string.Format(ConfigurationEditor.Infrastructure.Properties.NotificationResources.ConnectionEstablished, device.Name));
+                    _notificationService.ShowSuccess(string.Format(NotificationResources.ConnectionEstablished, device.Name));
                     ConnectionState = DeviceConnectionState.Connected;
                     break;
                 case FoundDeviceStatus.NotFound:
                     ConnectionState = DeviceConnectionState.Idle;
-                    _notificationService.ShowError(string.Format(ConfigurationEditor.Infrastructure.Properties.NotificationResources.ConnectionFailed, device.Name));
+                    _notificationService.ShowError(string.Format(NotificationResources.ConnectionFailed, device.Name));
                     break;
                 case FoundDeviceStatus.AlreadyAdded:
                     ConnectionState = DeviceConnectionState.Idle;
                     // Item2 here is the name of the other configured device that already has this
                     // factory number.
-                    _notificationService.ShowError(string.Format(ConfigurationEditor.Infrastructure.Properties.NotificationResources.ConnectionFailedAnotherDeviceDetails, comparisonResult.Item2));
+                    _notificationService.ShowError(string.Format(NotificationResources.ConnectionFailedAnotherDeviceDetails, comparisonResult.Item2));
                     break;
                 case FoundDeviceStatus.AnotherName:
                 case FoundDeviceStatus.AnotherNumber:
                 case FoundDeviceStatus.AnotherVersion:
                     ConnectionState = DeviceConnectionState.Idle;
-                    _notificationService.ShowError(string.Format(ConfigurationEditor.Infrastructure.Properties.NotificationResources.ConnectionFailed, device.Name), ConfigurationEditor.Infrastructure.Properties.NotificationResources.ConnectionFailedIncompatibleVersionDetails);
+                    _notificationService.ShowError(string.Format(NotificationResources.ConnectionFailed, device.Name), NotificationResources.ConnectionFailedIncompatibleVersionDetails);
                     break;
                 case FoundDeviceStatus.AnotherModel:
                     ConnectionState = DeviceConnectionState.Idle;
                     _notificationService.ShowError(
-                        string.Format(ConfigurationEditor.Infrastructure.Properties.NotificationResources.ConnectionFailed, device.Name),
-                        string.Format(ConfigurationEditor.Infrastructure.Properties.NotificationResources.ConnectionFailedIncompatibleModelDetails, comparisonResult.Item2));
+                        string.Format(NotificationResources.ConnectionFailed, device.Name),
+                        string.Format(NotificationResources.ConnectionFailedIncompatibleModelDetails, comparisonResult.Item2));
                     break;
                 default:
                     throw new ArgumentOutOfRangeException();

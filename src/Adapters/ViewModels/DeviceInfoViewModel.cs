@@ -101,7 +101,7 @@ namespace ConfigurationEditor.Infrastructure.Adapters.ViewModels
         public string FirmwareVersion => _onlineDeviceInfo?.FirmwareVersion ?? string.Empty;
 
         /// <summary>
-        /// Имя устройства для ControllList;
+        /// Имя устройства для DevicesListControl;
         /// </summary>
         public string ListFactoryName
         {
@@ -116,7 +116,7 @@ namespace ConfigurationEditor.Infrastructure.Adapters.ViewModels
         }
 
         /// <summary>
-        /// Версия прошки для ControllList;
+        /// Версия прошивки для DevicesListControl;
         /// </summary>
         public string ListFirmwareVersion
         {
@@ -212,7 +212,7 @@ namespace ConfigurationEditor.Infrastructure.Adapters.ViewModels
         #endregion
 
         /// <summary>
-        /// Признак того, что информации нет. Используется для ситуации, когда нужен элемент списка ControllList, но устройства нет.
+        /// Признак того, что информации нет. Используется для ситуации, когда нужен элемент списка DevicesListControl, но устройства нет.
         /// </summary>
         public bool IsPlaceholder => _onlineDeviceInfo == null;
 

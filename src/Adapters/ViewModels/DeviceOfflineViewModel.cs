@@ -142,34 +142,34 @@ namespace ConfigurationEditor.Infrastructure.Adapters.ViewModels
 
             foreach (var category in deviceCategories)
             {
-                var categoryСhilds = new ObservableCollection<DeviceOfflineNode>();
+                var categoryChildren = new ObservableCollection<DeviceOfflineNode>();
 
                 foreach (var device in category.DeviceNames)
                 {
-                    var deviceChilds = new ObservableCollection<DeviceOfflineNode>();
+                    var deviceChildren = new ObservableCollection<DeviceOfflineNode>();
 
                     foreach (var version in device.DeviceVersions)
                     {
-                        var versionChilds = new ObservableCollection<DeviceOfflineNode>();
+                        var versionChildren = new ObservableCollection<DeviceOfflineNode>();
 
-                        var versionNode = new DeviceOfflineNode(version.FirmwareVersion, versionChilds)
+                        var versionNode = new DeviceOfflineNode(version.FirmwareVersion, versionChildren)
                         {
                             DeviceInfo = version,
                             AddDeviceAction = AddDevice
                         };
 
-                        deviceChilds.Add(versionNode);
+                        deviceChildren.Add(versionNode);
                     }
 
                     // Devices without versions and categories without devices are dropped. Every
                     // leaf is therefore a version node carrying DeviceInfo and AddDeviceAction.
-                    if (deviceChilds.Count > 0)                   
-                        categoryСhilds.Add(new DeviceOfflineNode(device.Name, deviceChilds));                    
+                    if (deviceChildren.Count > 0)                   
+                        categoryChildren.Add(new DeviceOfflineNode(device.Name, deviceChildren));                    
                 }
 
-                if (categoryСhilds.Count > 0)
+                if (categoryChildren.Count > 0)
                 {
-                    var categoryNode = new DeviceOfflineNode(category.Name, categoryСhilds);
+                    var categoryNode = new DeviceOfflineNode(category.Name, categoryChildren);
 
                     // If a search is already active when loading finishes, categories start
                     // expanded.
@@ -185,7 +185,7 @@ namespace ConfigurationEditor.Infrastructure.Adapters.ViewModels
         /// <summary>
         /// Filters only the device level against SearchText, case-insensitively. Category titles
         /// are never matched, and a matching device always shows all its versions. A category with
-        /// no matching device is hidden. Node objects are reused: SubNodes changes, while Childs
+        /// no matching device is hidden. Node objects are reused: SubNodes changes, while Children
         /// always keeps the full list.
         /// </summary>
         private void UpdateNodes()
@@ -194,9 +194,9 @@ namespace ConfigurationEditor.Infrastructure.Adapters.ViewModels
 
             foreach (var category in _allNodes)
             {
-                if (category.Childs is null) continue;
-                var categoryСhilds = new ObservableCollection<DeviceOfflineNode>();
-                foreach (var device in category.Childs)
+                if (category.Children is null) continue;
+                var categoryChildren = new ObservableCollection<DeviceOfflineNode>();
+                foreach (var device in category.Children)
                 {
                     if (!string.IsNullOrEmpty(SearchText))
                     {
@@ -217,23 +217,22 @@ namespace ConfigurationEditor.Infrastructure.Adapters.ViewModels
                     else
                         device.RestoreExpandState();
 
-                    device.SubNodes = device.Childs;
+                    device.SubNodes = device.Children;
                     // Only device nodes receive the search text, so only device titles are
                     // highlighted.
                     device.SearchText = SearchText;
-                    categoryСhilds.Add(device);
+                    categoryChildren.Add(device);
                 }
-                if (categoryСhilds.Count > 0)
+                if (categoryChildren.Count > 0)
                 {
-                    var categoryNode = category;
-                    categoryNode.SubNodes = categoryСhilds;
+                    category.SubNodes = categoryChildren;
                     nodes.Add(category);
                     // During a search the category is saved once and forced open. Clearing the
                     // search restores its earlier state.
                     if (!string.IsNullOrEmpty(SearchText))
-                        categoryNode.StoreExpandState(true);
+                        category.StoreExpandState(true);
                     else
-                        categoryNode.RestoreExpandState();
+                        category.RestoreExpandState();
                 }
             }
 
@@ -309,7 +308,7 @@ namespace ConfigurationEditor.Infrastructure.Adapters.ViewModels
         }
 
         /// <summary>
-        /// Показывать ControllList
+        /// Показывать дерево устройств
         /// </summary>
         public bool IsDevices => _nodes.Count > 0;
 
@@ -392,7 +391,7 @@ namespace ConfigurationEditor.Infrastructure.Adapters.ViewModels
 
         public DeviceInfo? DeviceInfo { get; set; }
 
-        public ObservableCollection<DeviceOfflineNode>? Childs { get; }
+        public ObservableCollection<DeviceOfflineNode>? Children { get; }
         public ObservableCollection<DeviceOfflineNode>? SubNodes { get; set; }
         public string Title { get; }
 
@@ -433,7 +432,7 @@ namespace ConfigurationEditor.Infrastructure.Adapters.ViewModels
         /// Null means no state is saved. A value holds the expand state from before the current
         /// search.
         /// </summary>
-        private bool? _expadedStorage;
+        private bool? _expandedStorage;
          
         /// <summary>
         /// Сохранение состояния узла
@@ -444,9 +443,9 @@ namespace ConfigurationEditor.Infrastructure.Adapters.ViewModels
             // Later calls during the same search change nothing, including newState. Example: a
             // collapsed category searched with "a" stores false and opens. Searching "ab" does
             // nothing more, and clearing restores false.
-            if (!_expadedStorage.HasValue)
+            if (!_expandedStorage.HasValue)
             {
-                _expadedStorage = IsExpanded;
+                _expandedStorage = IsExpanded;
                 if (newState.HasValue)
                     IsExpanded = newState.Value;
             }
@@ -458,18 +457,18 @@ namespace ConfigurationEditor.Infrastructure.Adapters.ViewModels
         public void RestoreExpandState()
         {
             // Restores once and clears the storage, so a second call does nothing.
-            if (_expadedStorage.HasValue)
+            if (_expandedStorage.HasValue)
             {
-                IsExpanded = _expadedStorage.Value;
-                _expadedStorage = null;
+                IsExpanded = _expandedStorage.Value;
+                _expandedStorage = null;
             }
         }
 
 
-        public DeviceOfflineNode(string title, ObservableCollection<DeviceOfflineNode> childs)
+        public DeviceOfflineNode(string title, ObservableCollection<DeviceOfflineNode> children)
         {
             Title = title;
-            Childs = childs;
+            Children = children;
             // The command can always execute, but it acts only when both AddDeviceAction and
             // DeviceInfo are set, that is, on version nodes.
             AddDeviceCommand = new RelayCommand(() =>
@@ -545,7 +544,7 @@ namespace ConfigurationEditor.Infrastructure.Adapters.ViewModels
                 node.IsExpanded = false;
                 // The saved state is cleared too, so a later RestoreExpandState does not reopen
                 // this child.
-                node._expadedStorage = null;
+                node._expandedStorage = null;
                 CollapseAll(node.SubNodes);
             }
         }
